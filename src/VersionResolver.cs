@@ -4,7 +4,7 @@ namespace Cymevex.Alto.Plugins.Optimizely;
 
 public static class VersionResolver
 {
-    public static string Resolve(bool realVersion = true)
+    public static string Resolve(bool includeRevision = true)
     {
         return GetVersion();
     }

@@ -5,5 +5,5 @@ namespace Cymevex.Alto.Plugins.Optimizely.PicturePark;
 
 public interface IPictureParkContentResolver
 {
-    PictureParkOutputContent Resolve(PictureParkAsset asset, PictureParkOutput output);
+    PictureParkOutputContent Resolve(PictureParkAsset asset, PictureParkOutput output = null);
 }

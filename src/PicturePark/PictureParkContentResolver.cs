@@ -18,7 +18,7 @@ public class PictureParkContentResolver : IPictureParkContentResolver
         _cymevexMediaHandlerResolver = cymevexMediaHandlerResolver;
     }
 
-    public PictureParkOutputContent? Resolve(PictureParkAsset asset, PictureParkOutput? output)
+    public PictureParkOutputContent? Resolve(PictureParkAsset asset, PictureParkOutput? output = null)
     {
         if (string.IsNullOrEmpty(asset.Name))
             return null;

@@ -29,11 +29,11 @@ public record PictureParkContentSelection
     /// JsonElement, and it deserializes again on every read.
     /// </summary>
     [JsonIgnore]
-    public Metadata Metadata2
+    public Models.Metadata Metadata2
     {
         get
         {
-            return this.Metadata is JsonElement element ? JsonSerializer.Deserialize<Metadata>(element) : null;
+            return this.Metadata is JsonElement element ? JsonSerializer.Deserialize<Models.Metadata>(element) : null;
         }
     }
 

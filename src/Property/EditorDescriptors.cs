@@ -34,10 +34,10 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
     /// Reads a property's CymevexConfigurationAttribute when the caller has only an IContent
     /// instance and a property name, not the compile-time type.
     /// </summary>
-    public class CymevexAttributeHelper
+    public static class CymevexAttributeHelper
     {
         // Method to get the ConfigurationAttribute applied to a specific property
-        public static CymevexConfigurationAttribute GetPropertyAttributes(IContent media, string propertyName)
+        public static CymevexConfigurationAttribute GetPropertyAttributes(this IContent media, string propertyName)
         {
             // Scans public instance members of the runtime type rather than the IContent
             // interface, so members of the concrete content class are found. GetMembers also

@@ -165,7 +165,7 @@ public class CymevexAssetService: ICymevexAssetService
         };
     }
 
-    public async Task<bool> CheckAndUpdate(ICymevexAsset asset, ICymevexMedia cymevexMedia, FrontEndProperties frontEndProperties, bool forceOverride)
+    public async Task<bool> CheckAndUpdate(ICymevexAsset asset, ICymevexMedia cymevexMedia, FrontEndProperties frontEndProperties = null, bool forceOverride = false)
     {
         var didUpdate = false;
 

@@ -13,5 +13,5 @@ namespace Cymevex.Alto.Plugins.Optimizely.Services;
 public interface ICymevexAssetService
 {
     Task<CymevexAssetResponse> AddOrUpdateAssetAsync(ICymevexAsset asset, FrontEndProperties frontEndProperties, bool forceOverride = false);
-    Task<bool> CheckAndUpdate(ICymevexAsset asset, ICymevexMedia cymevexMedia, FrontEndProperties frontEndProperties, bool forceOverride);
+    Task<bool> CheckAndUpdate(ICymevexAsset asset, ICymevexMedia cymevexMedia, FrontEndProperties frontEndProperties = null, bool forceOverride = false);
 }

@@ -66,7 +66,7 @@ public class CymevexImageTinyMceTemplate: ICymevexTinyMceTemplate
         var alt = string.IsNullOrEmpty(cymevexMedia.CymevexAltText) ? mediaData.Name : cymevexMedia.CymevexAltText;
         var settings = new { Width = imageWidth, UseCdnUrl = _cymevexOptions.UseImageCdnUrlInTinyMce };
         var builder = new { Attributes = new { alt }, MediaOptions = settings, QueryParameters = queryParameters };
-        var imgTag = HtmlHelperExtensions.CymevexImage(cymevexMedia, builder, isForOriginal: false);
+        var imgTag = HtmlHelperExtensions.CymevexImage(cymevexMedia, builder, useInternalUrl: false);
         return imgTag.ToString();
     }
 }

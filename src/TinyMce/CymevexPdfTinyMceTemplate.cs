@@ -49,8 +49,8 @@ namespace Cymevex.Alto.Plugins.Optimizely.TinyMce
             // reads.
             var settings = new { UseCdnUrl = _cymevexOptions.UseImageCdnUrlInTinyMce };
             var builder = new { QueryParameters = queryParameters, MediaOptions = settings };
-            // isForOriginal is true here, while the image and video templates pass false.
-            var imgTag = HtmlHelperExtensions.CymevexMedia(cymevexMedia, builder, isForOriginal: true);
+            // useInternalUrl is true here, while the image and video templates pass false.
+            var imgTag = HtmlHelperExtensions.CymevexMedia(cymevexMedia, builder, useInternalUrl: true);
             return imgTag.ToString();
         }
     }

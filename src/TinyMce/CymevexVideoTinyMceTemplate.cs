@@ -47,7 +47,7 @@ public class CymevexVideoTinyMceTemplate : ICymevexTinyMceTemplate
         // UseCdnUrl is fixed to true whatever UseImageCdnUrlInTinyMce says, and the alt text,
         // which falls back to the media name, goes in as a separate attributes argument.
         var builder = new { MediaOptions = new { UseCdnUrl = true }, QueryParameters = queryParameters };
-        var imgTag = HtmlHelperExtensions.CymevexVideo(cymevexMedia, builder, new { alt }, null, isForOriginal: false);
+        var imgTag = HtmlHelperExtensions.CymevexVideo(cymevexMedia, builder, new { alt }, null, useInternalUrl: false);
         return imgTag.ToString();
     }
 }

@@ -7,7 +7,6 @@
  */
 using System.Text.Json;
 using Cymevex.Alto.Plugins.Optimizely.Models;
-using static Cymevex.Alto.Plugins.Optimizely.PicturePark.Apis.Contents.PictureParkContentSelectionsClient;
 
 namespace Cymevex.Alto.Plugins.Optimizely.PicturePark.Extensions;
 
