@@ -8,6 +8,7 @@
  * module root path, assembly name and version, and passes editor settings with it.
  */
 using EPiServer.Cms.Shell.UI.Rest.Capabilities;
+using EPiServer.Cms.Shell.UI.Rest.Models.Transforms;
 using EPiServer.Cms.TinyMce.Core;
 using EPiServer.Logging;
 using EPiServer.ServiceLocation;
@@ -98,6 +99,8 @@ public static class ServiceCollectionExtension
         services.AddScoped<IFolderResolver, DateTimeFolderResolver>();
 
         services.AddScoped<IContentCapability, GenerateThumbnailCapability>();
+        services.AddScoped<StructureStoreModelTransform, ThumbnailStructureStoreModelTransform>();
+        services.AddHttpClient();
     }
 
     private static void AddPictureParkServices(this IServiceCollection services)
