@@ -60,7 +60,7 @@ public class CymevexMediaHandlerResolver : ICymevexMediaHandlerResolver
 
                 var fileExtensions = mediaTypeOption.AllowedFileExtensions;
                 foreach (var fileExtension in fileExtensions)
-                    extensionsMediaHandlers.TryAdd(fileExtension.ToLowerInvariant(), cymevexMediaHandler);
+                    extensionsMediaHandlers.TryAdd("." + fileExtension.TrimStart('.').ToLowerInvariant(), cymevexMediaHandler);
             }
         }
 

@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("EPiServer")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+ae76f4b4f84d2523c39ab2489e52e2779c94e753")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+ee69ce82de552f568d29654854230662a964e64c")]
 [assembly: System.Reflection.AssemblyProductAttribute("EPiServer")]
 [assembly: System.Reflection.AssemblyTitleAttribute("EPiServer")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
