@@ -109,6 +109,7 @@ namespace Microsoft.Extensions.DependencyInjection
             if (string.IsNullOrEmpty(configuration.FactoryMember))
                 return new ServiceDescriptor(serviceType, type, lifetime);
 
+            // The factory member owns what it hands out; asked once, so no request scope disposes it.
             var member = type.GetMember(configuration.FactoryMember, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Single();
             return new ServiceDescriptor(serviceType, _ => member switch
             {
@@ -116,7 +117,7 @@ namespace Microsoft.Extensions.DependencyInjection
                 FieldInfo field => field.GetValue(null),
                 MethodInfo method => method.Invoke(null, null),
                 _ => throw new InvalidOperationException($"{type} has no factory member {configuration.FactoryMember}.")
-            }, lifetime);
+            }, ServiceLifetime.Singleton);
         }
 
         /// <summary>Starts a [ScheduledPlugIn] job once, by its display name (?name=…), and answers with the message Execute returned.</summary>
