@@ -138,8 +138,8 @@ public class AddOnTests(HostFixture host)
     [Fact]
     public async Task HtmlHelpers_RenderByUrlReferenceAndMedia_WithWidthCdnAndQueryStrings()
     {
-        var image = host.Get<ImageFile>((await host.ImportOkAsync(host.NewAsset("image-001"))).GetProperty("contentId").GetInt32());
-        var video = host.Get<VideoFile>((await host.ImportOkAsync(host.NewAsset("video-001"))).GetProperty("contentId").GetInt32());
+        var image = await host.ImportNewAsync<ImageFile>("image-001");
+        var video = await host.ImportNewAsync<VideoFile>("video-001");
         var url = host.Services.GetRequiredService<IUrlResolver>().GetUrl(image.ContentLink, null, new UrlResolverArguments());
         IHtmlHelper html = null;
 
@@ -154,9 +154,9 @@ public class AddOnTests(HostFixture host)
     [Fact]
     public async Task ThumbnailCapabilityAndTreeThumbnail_ForImportedMedia()
     {
-        var video = host.Get<VideoFile>((await host.ImportOkAsync(host.NewAsset("video-001"))).GetProperty("contentId").GetInt32());
-        var image = host.Get<ImageFile>((await host.ImportOkAsync(host.NewAsset("image-001"))).GetProperty("contentId").GetInt32());
-        var pdf = host.Get<IContent>((await host.ImportOkAsync(host.NewAsset("pdf-001"))).GetProperty("contentId").GetInt32());
+        var video = await host.ImportNewAsync<VideoFile>("video-001");
+        var image = await host.ImportNewAsync<ImageFile>("image-001");
+        var pdf = await host.ImportNewAsync<IContent>("pdf-001");
         using var scope = host.Services.CreateScope();
         var capability = scope.ServiceProvider.GetServices<IContentCapability>().OfType<GenerateThumbnailCapability>().Single();
         var svg = (ImageFile)image.CreateWritableClone();

@@ -87,4 +87,8 @@ public class HostFixture : IAsyncLifetime
         Assert.Equal(System.Net.HttpStatusCode.OK, response.StatusCode);
         return await response.Content.ReadFromJsonAsync<JsonElement>();
     }
+
+    /// <summary>Imports a fresh copy of a seed asset and loads the media it became.</summary>
+    public async Task<T> ImportNewAsync<T>(string seed) where T : IContentData =>
+        Get<T>((await ImportOkAsync(NewAsset(seed))).GetProperty("contentId").GetInt32());
 }
