@@ -88,11 +88,15 @@ public class AddOnTests(HostFixture host)
     public void OptionsManagerPicksSiteOptions_ValidatorChecksRootFolder()
     {
         var siteId = Guid.NewGuid();
-        var manager = new CymevexOptionsManager(Options.Create(new CymevexOptions { InstanceUrl = "http://dam", RootFolderId = 5, Sites = [new() { SiteId = siteId, RootFolderId = 9 }] }));
+        var manager = new CymevexOptionsManager(Options.Create(new CymevexOptions { InstanceUrl = "http://dam", RootFolderId = 5, EnableMetadataSynchronization = true, Api = new() { BaseUrl = "http://api" }, Sites = [new() { SiteId = siteId, RootFolderId = 9 }] }));
         Assert.Throws<MissingConfigurationException>(manager.GetRequiredOptions);
         var current = SiteDefinition.Current.Id;
         SiteDefinition.Current.Id = siteId;
-        try { Assert.Equal((9, "http://dam"), (manager.GetRequiredOptions().RootFolderId, manager.GetRequiredOptions().InstanceUrl)); }
+        try
+        {
+            var site = manager.GetRequiredOptions();
+            Assert.Equal((9, "http://dam", true, "http://api"), (site.RootFolderId, site.InstanceUrl, site.EnableMetadataSynchronization, site.Api?.BaseUrl));
+        }
         finally { SiteDefinition.Current.Id = current; }
         Assert.Equal(5, new CymevexOptionsManager(Options.Create(new CymevexOptions { RootFolderId = 5 })).GetRequiredOptions().RootFolderId);
 

@@ -41,6 +41,8 @@ public record CymevexOptions : CymevexOptionsBase
             DisableDefaultMediaSelector = DisableDefaultMediaSelector,
             DefaultTinyMceImageWidth = DefaultTinyMceImageWidth,
             UseImageCdnUrlInTinyMce = UseImageCdnUrlInTinyMce,
+            EnableMetadataSynchronization = EnableMetadataSynchronization,
+            Api = Api,
 
             RootFolderId = cymevexSiteOptions.RootFolderId,
             MediaTypes = cymevexSiteOptions.MediaTypes
