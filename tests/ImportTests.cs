@@ -3,6 +3,8 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Cymevex.Alto.Plugins.Optimizely.Configuration;
 using Cymevex.Alto.Plugins.Optimizely.Events;
+using Cymevex.Alto.Plugins.Optimizely.PicturePark.Metadata;
+using Cymevex.Alto.Plugins.Optimizely.PicturePark.Models;
 using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
@@ -52,6 +54,28 @@ public class ImportTests(HostFixture host)
         var changed = await host.ImportOkAsync(id);
         Assert.Equal((true, media.ContentLink.ID), (changed.GetProperty("updated").GetBoolean(), changed.GetProperty("contentId").GetInt32()));
         Assert.Equal(File.ReadAllBytes(Path.Combine(host.DataFolder, id, "mountain.png")), File.ReadAllBytes(host.Get<ImageFile>(media.ContentLink.ID).BinaryData.FilePath));
+        Assert.False(File.Exists(media.BinaryData.FilePath));
+    }
+
+    [Fact]
+    public void MetadataArraysWithDateLikeLaterStringsStayText_AndLargeFileSizesLoad()
+    {
+        var metadata = JsonDocument.Parse("""{"tags":["Lake","2020-01-01"],"keywords":[{"name":"Lake"},{"name":"2020-01-01"}]}""").RootElement;
+        Assert.Equal(["Lake", "2020-01-01"], (string[])PictureParkMetadataSynchronizer.GetPropertyValue(metadata, "metadata.tags"));
+        Assert.Equal(["Lake", "2020-01-01"], (string[])PictureParkMetadataSynchronizer.GetPropertyValue(metadata, "metadata.keywords.name"));
+
+        var record = JsonSerializer.Deserialize<ApiModel>("""{"content":{"fileSizeInBytes":3000000000},"outputs":[{"detail":{"fileSizeInBytes":3000000000}}]}""");
+        Assert.Equal("3000000000 3000000000", $"{record.content.fileSizeInBytes} {record.outputs[0].detail.fileSizeInBytes}");
+    }
+
+    [Fact]
+    public async Task ImportsAgainWhenMappedMediaIsGone()
+    {
+        var id = host.NewAsset("pdf-001");
+        host.Services.GetRequiredService<IdentityMappingService>().MapContent(MappedIdentity.ConstructExternalIdentifier("Cymevex.ContentPlatform", id), new PdfFile { ContentLink = new ContentReference(99999) });
+        var imported = await host.ImportOkAsync(id);
+        Assert.True(imported.GetProperty("updated").GetBoolean());
+        Assert.Equal("guide.pdf", host.Get<PdfFile>(imported.GetProperty("contentId").GetInt32()).Name);
     }
 
     [Fact]
@@ -147,6 +171,13 @@ public class ImportTests(HostFixture host)
             Assert.NotNull(((MediaData)downloaded).BinaryData);
         }
         finally { events.OnContentDownloaded -= seen; }
+
+        // A changed file whose download is cancelled keeps the stored binary.
+        File.AppendAllText(Path.Combine(host.DataFolder, id, "guide.pdf"), " ");
+        events.OnContentDownloading += cancel;
+        try { Assert.Equal(HttpStatusCode.InternalServerError, (await host.ImportAsync(id)).StatusCode); }
+        finally { events.OnContentDownloading -= cancel; }
+        Assert.True(File.Exists(((MediaData)downloaded).BinaryData.FilePath));
     }
 
     [Fact]

@@ -103,7 +103,8 @@ public class CymevexAssetService: ICymevexAssetService
         var customIdentity = asset.ConstructExternalIdentifier();
         var mappedIdentity = _identityMappingService.Get(customIdentity);
 
-        if (mappedIdentity == null)
+        //A mapping whose media is gone, e.g. deleted in the CMS, imports the asset again
+        if (mappedIdentity == null || !_contentLoader.TryGet<MediaData>(mappedIdentity.ContentLink, out _))
         {
             return await AddAssetAsync(asset, customIdentity, frontEndProperties);
         }
@@ -170,6 +171,7 @@ public class CymevexAssetService: ICymevexAssetService
         var didUpdate = false;
 
         var pictureParkAsset = cymevexMedia.ToAsset<PictureParkAsset>();
+        var storedMediaData = cymevexMedia as MediaData;
 
         //Get a writable clone of the media so we can update the information
         var mediaData = (cymevexMedia as MediaData)?.CreateWritableClone() as MediaData;
@@ -180,8 +182,6 @@ public class CymevexAssetService: ICymevexAssetService
             //Is a content hash missing or changed, or is an override forced?
             if (string.IsNullOrEmpty(asset.Hash) || string.IsNullOrEmpty(cymevexMedia.CymevexContentHash) || !string.Equals(asset.Hash, cymevexMedia.CymevexContentHash) || forceOverride)
             {
-                RemoveBlobs(mediaData);
-
                 //Make sure we have a new binary that we can write to
                 var updateMediaBlob = _blobFactory.CreateBlob(mediaData.BinaryDataContainer, asset.FileExtension);
 
@@ -189,6 +189,8 @@ public class CymevexAssetService: ICymevexAssetService
                 cymevexMedia.AssignDataFromAsset(asset);
 
                 await SaveMediaAsync(asset, mediaData, updateMediaBlob);
+                //The old blobs go only once the new ones are saved, so a failed download keeps them
+                RemoveBlobs(storedMediaData);
                 didUpdate = true;
             }
             else if (asset.ModifiedDate > pictureParkAsset?.Audit.ModificationDate)
@@ -307,18 +309,18 @@ public class CymevexAssetService: ICymevexAssetService
             updatedMetadataTask = mediaHandler.SyncMetadataAsync(mediaData, asset);
         }
 
-        if (updatedMetadataTask == null)
-        {
-            await Task.WhenAll(getMediaDataStreamTask, generateThumbnailTask);
-        }
-        else
-        {
-            await Task.WhenAll(getMediaDataStreamTask, generateThumbnailTask, updatedMetadataTask);
-        }
-
-        var mediaDataStream = getMediaDataStreamTask.Result;
         try
         {
+            if (updatedMetadataTask == null)
+            {
+                await Task.WhenAll(getMediaDataStreamTask, generateThumbnailTask);
+            }
+            else
+            {
+                await Task.WhenAll(getMediaDataStreamTask, generateThumbnailTask, updatedMetadataTask);
+            }
+
+            var mediaDataStream = getMediaDataStreamTask.Result;
             mediaBlob.Write(mediaDataStream);
             mediaData.BinaryData = mediaBlob;
             mediaData.Thumbnail = generateThumbnailTask.Result;
@@ -327,9 +329,10 @@ public class CymevexAssetService: ICymevexAssetService
         }
         finally
         {
-            if (mediaDataStream != null)
+            //Also when the thumbnail or metadata task failed after the download succeeded
+            if (getMediaDataStreamTask.IsCompletedSuccessfully && getMediaDataStreamTask.Result != null)
             {
-                await mediaDataStream.DisposeAsync();
+                await getMediaDataStreamTask.Result.DisposeAsync();
             }
         }
     }

@@ -270,8 +270,9 @@ public class PictureParkMetadataSynchronizer(
     /// Objects stay JsonElement here, while ParseArray turns nested objects into raw JSON text. For
     /// a list, the first converted item picks the array type: int gives int[], double gives
     /// double[], string gives string[], anything else object[]. An empty list gives an empty
-    /// object[]. Later items must match that type, or Cast throws InvalidCastException; for
-    /// example, aggregated values 1 and 2.5 fail as int[].
+    /// object[]. In a string[], later strings that parse as dates keep their text. Other later
+    /// items must match that type, or Cast throws InvalidCastException; for example, aggregated
+    /// values 1 and 2.5 fail as int[].
     /// </summary>
     private static object? ConvertToClrValue(object? obj)
     {
@@ -306,7 +307,7 @@ public class PictureParkMetadataSynchronizer(
                 else if (firstItem is double)
                     return convertedList.Cast<double>().ToArray();
                 else if (firstItem is string)
-                    return convertedList.Cast<string>().ToArray();
+                    return convertedList.Select((item, i) => item is DateTime && objectList[i] is JsonElement text ? text.GetString() : item).Cast<string>().ToArray();
                 else
                     return convertedList.ToArray();
             }
@@ -349,7 +350,7 @@ public class PictureParkMetadataSynchronizer(
             else if (firstItem is double)
                 return convertedList.Cast<double>().ToArray();
             else if (firstItem is string)
-                return convertedList.Cast<string>().ToArray();
+                return convertedList.Select((item, i) => item is DateTime ? jsonElement[i].GetString() : item).Cast<string>().ToArray();
             else
                 return convertedList.ToArray();
         }

@@ -91,10 +91,9 @@ public class Content
     public bool hasAdobeResourceData { get; set; }
     public bool hasXmpData { get; set; }
     /// <summary>
-    /// An int holds at most 2,147,483,647, so this size and fileSizeInBytes below cover files up to
-    /// that many bytes.
+    /// A long, like fileSizeInBytes below, so files past 2,147,483,647 bytes still load.
     /// </summary>
-    public int uncompressedSizeInBytes { get; set; }
+    public long uncompressedSizeInBytes { get; set; }
     public string fileExtension { get; set; }
     public string fileName { get; set; }
     public string filePath { get; set; }
@@ -102,7 +101,7 @@ public class Content
     /// Not nullable, unlike Detail.fileSizeInBytes, so an absent size and a size of 0 look the
     /// same.
     /// </summary>
-    public int fileSizeInBytes { get; set; }
+    public long fileSizeInBytes { get; set; }
     /// <summary>
     /// Kept as plain text; no format or length is checked.
     /// </summary>
@@ -862,10 +861,9 @@ public class Detail
     /// </summary>
     public object filePath { get; set; }
     /// <summary>
-    /// int? is null when the key is missing or null, which Content.fileSizeInBytes cannot express;
-    /// a present value still tops out at 2,147,483,647.
+    /// long? is null when the key is missing or null, which Content.fileSizeInBytes cannot express.
     /// </summary>
-    public int? fileSizeInBytes { get; set; }
+    public long? fileSizeInBytes { get; set; }
     public string sha1Hash { get; set; }
     public string originalFileName { get; set; }
 }
