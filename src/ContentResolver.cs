@@ -106,8 +106,9 @@ namespace Cymevex.Alto.Plugins.Optimizely
                     return folder;
                 }
             }
-            // If the configured root reference is null, the site's global assets root is used.
-            return _cymevexOptions.GetRootFolderContentReference()??SiteDefinition.Current.GlobalAssetsRoot;
+            // If the configured root reference is empty, the site's global assets root is used.
+            var rootFolder = _cymevexOptions.GetRootFolderContentReference();
+            return ContentReference.IsNullOrEmpty(rootFolder) ? SiteDefinition.Current.GlobalAssetsRoot : rootFolder;
 
         }
     }

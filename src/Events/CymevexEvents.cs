@@ -7,6 +7,7 @@
  */
 using System;
 using System.ComponentModel;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using EPiServer.Logging;
 using EPiServer.ServiceLocation;
@@ -22,10 +23,10 @@ namespace Cymevex.Alto.Plugins.Optimizely.Events
         private EventHandlerList _events = new EventHandlerList();
         private static readonly object KeyLock = new ();
         /// <summary>
-        /// Maps event names to key objects; lookups run outside the lock, and only the creation of
-        /// a key is locked.
+        /// Maps event names to key objects; lookups run outside the lock, which the concurrent
+        /// dictionary allows, and only the creation of a key is locked.
         /// </summary>
-        private readonly Dictionary<string, object> _eventKeys = new ();
+        private readonly ConcurrentDictionary<string, object> _eventKeys = new ();
 
         public const string ContentDownloadedEvent = "ContentDownloadedEvent";
         public const string ContentDownloadingEvent = "ContentDownloadingEvent";
