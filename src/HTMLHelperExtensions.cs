@@ -330,14 +330,14 @@ namespace Cymevex.Alto.Plugins.Optimizely
                 var mediaOptionDictionary = GetProperties(mediaOptions);
                 // UseCdnUrl is read through ToString and bool.TryParse, so both true and "True"
                 // enable it. Any value that does not parse leaves it false.
-                if (mediaOptionDictionary.TryGetValue("UseCdnUrl", out var useCdnUrlValue) && useCdnUrlValue != null)
+                if (mediaOptionDictionary.TryGetValue(CymevexConstants.AdditionalViewData.MediaOptionsPropertyNames.UseCdnUrl, out var useCdnUrlValue) && useCdnUrlValue != null)
                 {
                     bool.TryParse(useCdnUrlValue.ToString(), out useCdnUrl);
                 }
                 
                 // Width is kept only when it parses as a positive integer. For example, Width =
                 // "480" gives 480, while 0, -5 or "abc" leave it null.
-                if (mediaOptionDictionary.TryGetValue("Width", out var widthValue) && widthValue != null && int.TryParse(widthValue.ToString(), out int widthParsed) && widthParsed > 0)
+                if (mediaOptionDictionary.TryGetValue(CymevexConstants.AdditionalViewData.MediaOptionsPropertyNames.Width, out var widthValue) && widthValue != null && int.TryParse(widthValue.ToString(), out int widthParsed) && widthParsed > 0)
                 {
                     mediaWidth = widthParsed;
                 }
@@ -427,22 +427,22 @@ namespace Cymevex.Alto.Plugins.Optimizely
 
         private static object? GetAttributesValue(object options)
         {
-            return GetOptionsValue(options, "Attributes");
+            return GetOptionsValue(options, CymevexConstants.AdditionalViewData.Attributes);
         }
 
         private static object? GetQueryStringsValue(object options)
         {
-            return GetOptionsValue(options, "QueryStrings");
+            return GetOptionsValue(options, CymevexConstants.AdditionalViewData.QueryStrings);
         }
 
         private static object? GetQueryParametersValue(object options)
         {
-            return GetOptionsValue(options, "QueryParameters");
+            return GetOptionsValue(options, CymevexConstants.AdditionalViewData.QueryParameters);
         }
 
         private static object? GetMediaOptions(object options)
         {
-            return GetOptionsValue(options, "MediaOptions");
+            return GetOptionsValue(options, CymevexConstants.AdditionalViewData.MediaOptions);
         }
 
         /// <summary>

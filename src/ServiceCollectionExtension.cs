@@ -138,7 +138,7 @@ public static class ServiceCollectionExtension
 
         // The imageWidth setting is DefaultTinyMceImageWidth as a string when it is positive,
         // otherwise the integer 1000.
-        tinySettings.AddExternalPlugin("cymevexAlto", scriptPath, (settings, content, propertyName) =>
+        tinySettings.AddExternalPlugin(CymevexConstants.PluginName, scriptPath, (settings, content, propertyName) =>
         {
             // Runs per editor instance; these keys share names with the PropertyName and
             // ContentReferenceId of FrontEndProperties that the templates read to find the owning
@@ -148,10 +148,10 @@ public static class ServiceCollectionExtension
             // link.
             settings["ContentReferenceId"] = content?.ContentLink?.ToString() ?? string.Empty;
         })
-            .AddSetting("InstanceUrl", cymevexOptions.InstanceUrl)
-            .AddSetting("pluginPath", pluginPath)
-            .AddSetting("pluginVersion", VersionResolver.Resolve(true))
-            .AddSetting("imageWidth", cymevexOptions.DefaultTinyMceImageWidth > 0 ? cymevexOptions.DefaultTinyMceImageWidth.ToString() : (object)1000);
+            .AddSetting(CymevexConstants.Plugin.InstanceUrl, cymevexOptions.InstanceUrl)
+            .AddSetting(CymevexConstants.Plugin.Path, pluginPath)
+            .AddSetting(CymevexConstants.Plugin.Version, VersionResolver.Resolve(true))
+            .AddSetting(CymevexConstants.Plugin.ImageWidth, cymevexOptions.DefaultTinyMceImageWidth > 0 ? cymevexOptions.DefaultTinyMceImageWidth.ToString() : (object)CymevexConstants.DefaultTinyMceImageWidth);
     }
 
     /// <summary>

@@ -16,8 +16,8 @@ public record CymevexMediaTypeOptions
     /// <summary>
     /// Name of preferred Download Variant, if CMS preferred variant Output is still enabled, it may return those instead.
     /// </summary>
-    public string DownloadContentSelectionName { get; init; } = "Original";
-    public string PreviewContentSelectionName { get; init; } = "Preview";
+    public string DownloadContentSelectionName { get; init; } = CymevexConstants.DefaultDownloadContentSelectionName;
+    public string PreviewContentSelectionName { get; init; } = CymevexConstants.DefaultPreviewContentSelectionName;
     public IEnumerable<string> AllowedFileExtensions => FileExtensions.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
     public Dictionary<string, string>? MetadataPropertyMappings { get; set; }
 }

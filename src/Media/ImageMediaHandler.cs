@@ -12,7 +12,7 @@ public class ImageMediaHandler(
     IImageUrlResolver imageUrlResolver,
     IMetadataSynchronizer metadataSynchronizer) : MediaHandlerBase(metadataSynchronizer)
 {
-    public override string MediaType => "Image";
+    public override string MediaType => CymevexMediaType.Image;
     public override string GetAssetUrl(ICymevexAsset asset)
     {
         return imageUrlResolver.GetUrl(asset.Url, MediaTypeOptions?.PreferredDownloadWidth);

@@ -8,7 +8,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Media;
 
 public class PdfMediaHandler(IMetadataSynchronizer metadataSynchronizer) : MediaHandlerBase(metadataSynchronizer)
 {
-    public override string MediaType => "Pdf";
+    public override string MediaType => CymevexMediaType.Pdf;
     public override string GetAssetUrl(ICymevexAsset asset)
     {
         return asset.Url;

@@ -8,7 +8,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Media;
 
 public class VideoMediaHandler(IMetadataSynchronizer metadataSynchronizer) : MediaHandlerBase(metadataSynchronizer)
 {
-    public override string MediaType => "Video";
+    public override string MediaType => CymevexMediaType.Video;
     public override string GetAssetUrl(ICymevexAsset asset)
     {
         return asset.Url;

@@ -23,7 +23,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         EditorDescriptorBehavior = EditorDescriptorBehavior.OverrideDefault)]
     [EditorDescriptorRegistration(
         TargetType = typeof(XhtmlString),
-        UIHint = "CymevexAltoXhtmlString",
+        UIHint = AltoUiHint.XhtmlString,
         EditorDescriptorBehavior = EditorDescriptorBehavior.OverrideDefault)]
     public class CymevexXhtmlStringEditorDescriptor : XhtmlStringEditorDescriptor
     {
@@ -53,11 +53,11 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
             // left unchanged and only logged.
             if (metadata.EditorConfiguration["settings"] is Dictionary<string, object> config)
             {
-                config["InstanceUrl"] = _cymevexOptions.InstanceUrl;
+                config[CymevexConstants.Plugin.InstanceUrl] = _cymevexOptions.InstanceUrl;
                 // A property marked with a CymevexConfigurationAttribute whose ImageWidth is 400
                 // gets "400"; a property without the attribute gets DefaultTinyMceImageWidth as a
                 // string.
-                config["imageWidth"] = GetConfiguration(attributes, p => p.ImageWidth.ToString(), _cymevexOptions.DefaultTinyMceImageWidth.ToString());
+                config[CymevexConstants.Plugin.ImageWidth] = GetConfiguration(attributes, p => p.ImageWidth.ToString(), _cymevexOptions.DefaultTinyMceImageWidth.ToString());
                 return;
             }
             LogManager.GetLogger().Information($"CymevexXhtmlStringEditorDescriptor for '{metadata.DisplayName}' - EditorConfiguration settings for editor not found");

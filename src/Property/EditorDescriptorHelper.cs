@@ -33,12 +33,12 @@ public static class EditorDescriptorHelper
             var pluginPath = Paths.ToResource(typeof(EditorDescriptorHelper), "");
             var pluginIconPath = $"{pluginPath + VersionResolver.Resolve(false)}/";
 
-            metadata.EditorConfiguration.TryAdd("InstanceUrl", cymevexOptions.InstanceUrl);
-            metadata.EditorConfiguration.TryAdd("pluginVersion", VersionResolver.Resolve(true));
-            metadata.EditorConfiguration.TryAdd("pluginPath", pluginPath);
-            metadata.EditorConfiguration.TryAdd("pluginIconPath", pluginIconPath + "ClientResources/plugin/favicon.ico");
-            metadata.EditorConfiguration.TryAdd("DisableDefaultMediaSelector", GetConfiguration(attList, p => p.DisableDefaultMediaSelector.ToString(), cymevexOptions.DisableDefaultMediaSelector.ToString()));
-            metadata.EditorConfiguration.TryAdd("imageWidth", GetConfiguration(attList, p => p.ImageWidth.ToString(), cymevexOptions.DefaultTinyMceImageWidth.ToString()));
+            metadata.EditorConfiguration.TryAdd(CymevexConstants.Plugin.InstanceUrl, cymevexOptions.InstanceUrl);
+            metadata.EditorConfiguration.TryAdd(CymevexConstants.Plugin.Version, VersionResolver.Resolve(true));
+            metadata.EditorConfiguration.TryAdd(CymevexConstants.Plugin.Path, pluginPath);
+            metadata.EditorConfiguration.TryAdd(CymevexConstants.Plugin.IconPath, pluginIconPath + "ClientResources/plugin/favicon.ico");
+            metadata.EditorConfiguration.TryAdd(CymevexConstants.Plugin.DisableDefaultMediaSelector, GetConfiguration(attList, p => p.DisableDefaultMediaSelector.ToString(), cymevexOptions.DisableDefaultMediaSelector.ToString()));
+            metadata.EditorConfiguration.TryAdd(CymevexConstants.Plugin.ImageWidth, GetConfiguration(attList, p => p.ImageWidth.ToString(), cymevexOptions.DefaultTinyMceImageWidth.ToString()));
         }
         catch (ArgumentException e)
         {

@@ -84,7 +84,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         public int ImageWidth { get; set; }
     }
     // Override image editor descriptor to point to the custom Alto implementation
-    [EditorDescriptorRegistration(TargetType = typeof(ContentReference), UIHint = "CymevexAltoImage")]
+    [EditorDescriptorRegistration(TargetType = typeof(ContentReference), UIHint = AltoUiHint.Image)]
     public class CymevexImageReferenceEditorDescriptor : ImageReferenceEditorDescriptor
     {
         /// <summary>
@@ -121,7 +121,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
     /// Url counterpart of the image reference descriptor. Because the stored value is a Url, it
     /// switches between the Url thumbnail selectors instead of the ContentReference editors.
     /// </summary>
-    [EditorDescriptorRegistration(TargetType = typeof(Url), UIHint = "CymevexAltoImageUrl")]
+    [EditorDescriptorRegistration(TargetType = typeof(Url), UIHint = AltoUiHint.ImageUrl)]
     public class CymevexImageUrlEditorDescriptor : ImageUrlEditorDescriptor
     {
         private readonly CymevexOptions _cymevexOptions;
@@ -159,7 +159,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
     }
 
     // Override media editor descriptor to point to the custom Alto implementation
-    [EditorDescriptorRegistration(TargetType = typeof(ContentReference), UIHint = "CymevexAltoMedia")]
+    [EditorDescriptorRegistration(TargetType = typeof(ContentReference), UIHint = AltoUiHint.Media)]
     public class CymevexMediaReferenceEditorDescriptor : MediaReferenceEditorDescriptor
     {
         private readonly CymevexOptions _cymevexOptions;
@@ -181,7 +181,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
     /// <summary>
     /// Url form of the media descriptor, built on MediaUrlEditorDescriptor.
     /// </summary>
-    [EditorDescriptorRegistration(TargetType = typeof(Url), UIHint = "CymevexAltoMediaUrl")]
+    [EditorDescriptorRegistration(TargetType = typeof(Url), UIHint = AltoUiHint.MediaUrl)]
     public class CymevexMediaUrlEditorDescriptor : MediaUrlEditorDescriptor
     {
         private readonly CymevexOptions _cymevexOptions;
@@ -216,7 +216,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
     }
 
     // Override pdf editor descriptor to point to the custom Alto implementation
-    [EditorDescriptorRegistration(TargetType = typeof(ContentReference), UIHint = "CymevexAltoPdf")]
+    [EditorDescriptorRegistration(TargetType = typeof(ContentReference), UIHint = AltoUiHint.Pdf)]
     public class CymevexPdfReferenceEditorDescriptor : MediaReferenceEditorDescriptor
     {
         private readonly CymevexOptions _cymevexOptions;
@@ -238,7 +238,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
     /// Url form of the PDF descriptor, also based on MediaUrlEditorDescriptor. It matches
     /// CymevexMediaUrlEditorDescriptor apart from its UIHint.
     /// </summary>
-    [EditorDescriptorRegistration(TargetType = typeof(Url), UIHint = "CymevexAltoPdfUrl")]
+    [EditorDescriptorRegistration(TargetType = typeof(Url), UIHint = AltoUiHint.PdfUrl)]
     public class CymevexPdfUrlEditorDescriptor : MediaUrlEditorDescriptor
     {
         private readonly CymevexOptions _cymevexOptions;
@@ -267,7 +267,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         }
     }
     // Override video editor descriptor to point to the custom Alto implementation
-    [EditorDescriptorRegistration(TargetType = typeof(ContentReference), UIHint = "CymevexAltoVideo")]
+    [EditorDescriptorRegistration(TargetType = typeof(ContentReference), UIHint = AltoUiHint.Video)]
     public class CymevexVideoReferenceEditorDescriptor : VideoReferenceEditorDescriptor
     {
         private readonly CymevexOptions _cymevexOptions;
@@ -289,7 +289,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
     /// <summary>
     /// Url form of the video descriptor, built on VideoUrlEditorDescriptor.
     /// </summary>
-    [EditorDescriptorRegistration(TargetType = typeof(Url), UIHint = "CymevexAltoVideoUrl")]
+    [EditorDescriptorRegistration(TargetType = typeof(Url), UIHint = AltoUiHint.VideoUrl)]
     public class CymevexVideoUrlEditorDescriptor : VideoUrlEditorDescriptor
     {
         private readonly CymevexOptions _cymevexOptions;

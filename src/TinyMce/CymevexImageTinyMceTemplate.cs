@@ -15,7 +15,7 @@ public class CymevexImageTinyMceTemplate: ICymevexTinyMceTemplate
 {
     private readonly IContentLoader _contentLoader;
     private readonly CymevexOptions _cymevexOptions;
-    public string MediaType => "Image";
+    public string MediaType => CymevexMediaType.Image;
 
     public CymevexImageTinyMceTemplate(IContentLoader contentLoader, ICymevexOptionsManager cymevexOptionsManager)
     {
@@ -60,7 +60,7 @@ public class CymevexImageTinyMceTemplate: ICymevexTinyMceTemplate
         }
 
         // Use default ImageWidth from CymeVex Configration if its not specifically configured.
-        imageWidth = imageWidth > 0 ? imageWidth : _cymevexOptions.DefaultTinyMceImageWidth > 0 ? _cymevexOptions.DefaultTinyMceImageWidth : 1000;
+        imageWidth = imageWidth > 0 ? imageWidth : _cymevexOptions.DefaultTinyMceImageWidth > 0 ? _cymevexOptions.DefaultTinyMceImageWidth : CymevexConstants.DefaultTinyMceImageWidth;
 
         // Missing alt text falls back to the media name.
         var alt = string.IsNullOrEmpty(cymevexMedia.CymevexAltText) ? mediaData.Name : cymevexMedia.CymevexAltText;

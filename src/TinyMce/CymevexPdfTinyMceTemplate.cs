@@ -14,7 +14,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.TinyMce
     {
         private readonly IContentLoader _contentLoader;
         private readonly CymevexOptions _cymevexOptions;
-        public string MediaType => "Pdf";
+        public string MediaType => CymevexMediaType.Pdf;
 
         public CymevexPdfTinyMceTemplate(IContentLoader contentLoader, ICymevexOptionsManager cymevexOptionsManager)
         {

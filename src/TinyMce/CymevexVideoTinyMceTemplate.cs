@@ -14,7 +14,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.TinyMce;
 public class CymevexVideoTinyMceTemplate : ICymevexTinyMceTemplate
 {
     private readonly IContentLoader _contentLoader;
-    public string MediaType => "Video";
+    public string MediaType => CymevexMediaType.Video;
 
     public CymevexVideoTinyMceTemplate(IContentLoader contentLoader)
     {
