@@ -11,7 +11,6 @@ using Cymevex.Alto.Plugins.Optimizely.Configuration;
 using EPiServer.ServiceLocation;
 using EPiServer.Shell;
 using EPiServer.Shell.Web.UI;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
 namespace Cymevex.Alto.Plugins.Optimizely
@@ -36,14 +35,13 @@ namespace Cymevex.Alto.Plugins.Optimizely
     {
         public ImageDownloadModuleViewModel(ShellModule shellModule, IClientResourceService clientResourceService) : base(shellModule, clientResourceService)
         {
-            IConfiguration _configuration = ServiceLocator.Current.GetInstance<IConfiguration>();
             CymevexOptions options = ServiceLocator.Current.GetInstance<ICymevexOptionsManager>().GetCurrentOptions();
             // The version includes the revision part, and the same string becomes a folder segment
             // of pluginmodulepath below.
             pluginversion = VersionResolver.Resolve(includeRevision: true);
             plugindisableassetpane = options.DisableAssetPane;
             instanceUrl = options.InstanceUrl;
-            pluginpath = EPiServer.Shell.Paths.ToResource(typeof(ImageDownloadModuleViewModel), "");
+            pluginpath = Paths.ToResource(typeof(ImageDownloadModuleViewModel), "");
             pluginmodulepath = pluginpath + pluginversion + "/";
         }
 

@@ -6,6 +6,7 @@
  * ContentReference and Url properties are registered only when EnableOnAllMedia is on.
  */
 using Cymevex.Alto.Plugins.Optimizely.Configuration;
+using Cymevex.Alto.Plugins.Optimizely.Models;
 using Cymevex.Alto.Plugins.Optimizely.Property;
 using EPiServer;
 using EPiServer.Core;
@@ -50,16 +51,16 @@ namespace Cymevex.Alto.Plugins.Optimizely
             // Registering both ContentReference and Url for the same hint gives the image picker
             // to a property with that hint whether it stores a content reference or a URL.
             metadataHandlerRegistry.RegisterMetadataHandler(typeof(ContentReference),
-                    new CymevexImageReferenceEditorDescriptor(settings, fileExtensionsResolver), Cymevex.Alto.Plugins.Optimizely.Models.AssetType.image.ToString());
+                    new CymevexImageReferenceEditorDescriptor(settings, fileExtensionsResolver), AssetType.image.ToString());
 
             metadataHandlerRegistry.RegisterMetadataHandler(typeof(Url),
-                    new CymevexImageUrlEditorDescriptor(settings, fileExtensionsResolver), Cymevex.Alto.Plugins.Optimizely.Models.AssetType.image.ToString());
+                    new CymevexImageUrlEditorDescriptor(settings, fileExtensionsResolver), AssetType.image.ToString());
 
             metadataHandlerRegistry.RegisterMetadataHandler(typeof(ContentReference),
-                new CymevexVideoReferenceEditorDescriptor(settings), Cymevex.Alto.Plugins.Optimizely.Models.AssetType.video.ToString());
+                new CymevexVideoReferenceEditorDescriptor(settings), AssetType.video.ToString());
 
             metadataHandlerRegistry.RegisterMetadataHandler(typeof(Url),
-                new CymevexVideoUrlEditorDescriptor(settings), Cymevex.Alto.Plugins.Optimizely.Models.AssetType.video.ToString());
+                new CymevexVideoUrlEditorDescriptor(settings), AssetType.video.ToString());
 
             // For the "mediafile" hint, ContentReference properties reuse the image reference
             // editor, while Url properties get a separate media URL editor.

@@ -295,7 +295,7 @@ namespace Cymevex.Alto.Plugins.Optimizely
         /// media kind and is called only when MediaOptions.UseCdnUrl parses as true. Media that is
         /// not also IContent gives an empty string.
         /// </summary>
-        internal static string CymevexMediaUrl(ICymevexMedia cymevexMedia, Func<ICymevexMedia, HtmlHelperExtensions.MediaOptions, string> getCdnUrl,
+        internal static string CymevexMediaUrl(ICymevexMedia cymevexMedia, Func<ICymevexMedia, MediaOptions, string> getCdnUrl,
             object? options = null, bool useInternalUrl = false)
         {
             if (cymevexMedia is not IContent content)
@@ -345,7 +345,7 @@ namespace Cymevex.Alto.Plugins.Optimizely
 
             // Of the three library functions, only the image one reads Width; the video and media
             // ones return the library URL unchanged.
-            var builder = new UrlBuilder(useCdnUrl ? getCdnUrl(cymevexMedia, new HtmlHelperExtensions.MediaOptions() {Width = mediaWidth}) : contentUrlResolver.GetUrl(content.ContentLink, null,
+            var builder = new UrlBuilder(useCdnUrl ? getCdnUrl(cymevexMedia, new MediaOptions() {Width = mediaWidth}) : contentUrlResolver.GetUrl(content.ContentLink, null,
                 arguments));
 
             if (queryStringsValue != null)
@@ -369,7 +369,7 @@ namespace Cymevex.Alto.Plugins.Optimizely
             return builder.ToString();
         }
 
-        private static string GetImageCdnUrl(ICymevexMedia cymevexMedia, HtmlHelperExtensions.MediaOptions mediaOptions)
+        private static string GetImageCdnUrl(ICymevexMedia cymevexMedia, MediaOptions mediaOptions)
         {
             // The registered image URL resolver turns the library URL into a sized image URL;
             // Width may be null when none was given.
@@ -377,12 +377,12 @@ namespace Cymevex.Alto.Plugins.Optimizely
             return imageUrlResolver.GetUrl(cymevexMedia.CymevexUrl, mediaOptions.Width);
         }
 
-        private static string GetVideoCdnUrl(ICymevexMedia cymevexMedia, HtmlHelperExtensions.MediaOptions e)
+        private static string GetVideoCdnUrl(ICymevexMedia cymevexMedia, MediaOptions e)
         {
             return cymevexMedia.CymevexUrl;
         }
 
-        private static string GetMediaCdnUrl(ICymevexMedia cymevexMedia, HtmlHelperExtensions.MediaOptions e)
+        private static string GetMediaCdnUrl(ICymevexMedia cymevexMedia, MediaOptions e)
         {
             return cymevexMedia.CymevexUrl;
         }

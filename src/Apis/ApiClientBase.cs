@@ -7,6 +7,7 @@
  * callers.
  */
 using System.Collections;
+using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
@@ -31,9 +32,9 @@ public class ApiClientBase
     /// When Api is unset these three return null. CreateHttpRequestMessage and GetAsync test for
     /// null to skip the header or the parameter.
     /// </summary>
-    public string CustomerAlias => _cymevexOptions.Api?.CustomerAlias ?? null!;
-    public string ApiKey => _cymevexOptions.Api?.ApiKey ?? null!;
-    public string ResolveBehavior => _cymevexOptions.Api?.ResolveBehaviors ?? null!;
+    public string CustomerAlias => _cymevexOptions.Api?.CustomerAlias!;
+    public string ApiKey => _cymevexOptions.Api?.ApiKey!;
+    public string ResolveBehavior => _cymevexOptions.Api?.ResolveBehaviors!;
     public ApiClientBase(ICymevexOptionsManager cymevexOptionsManager, IHttpClientFactory httpClientFactory)
     {
         _cymevexOptions = cymevexOptionsManager.GetRequiredOptions();
@@ -96,13 +97,13 @@ public class ApiClientBase
                 // exception.
                 switch (status)
                 {
-                    case System.Net.HttpStatusCode.OK:
+                    case HttpStatusCode.OK:
                         return await DeserializeResponseAsync<TResponse>(response, headers, cancellationToken);
-                    case System.Net.HttpStatusCode.BadRequest:
+                    case HttpStatusCode.BadRequest:
                         throw new ApiException("Bad request", statusCode, null!, headers, null!);
-                    case System.Net.HttpStatusCode.Unauthorized:
+                    case HttpStatusCode.Unauthorized:
                         throw new ApiException("Unauthenticated", statusCode, null!, headers, null!);
-                    case System.Net.HttpStatusCode.Forbidden:
+                    case HttpStatusCode.Forbidden:
                         throw new ApiException("Unauthorized", statusCode, null!, headers, null!);
                     default:
                         var responseText = await response.Content.ReadAsStringAsync(cancellationToken);
@@ -133,7 +134,7 @@ public class ApiClientBase
         var responseText = await responseMessage.Content.ReadAsStringAsync(cancellationToken);
         try
         {
-            return JsonSerializer.Deserialize<TResponse>(responseText, (JsonSerializerOptions?)null); 
+            return JsonSerializer.Deserialize<TResponse>(responseText);
         }
         catch (JsonException exception)
         {

@@ -31,10 +31,10 @@ namespace Cymevex.Alto.Plugins.Optimizely.Controllers
         private readonly JsonSerializerOptions _jsonSerializerOptions;
         private readonly IPictureParkContentResolver _pictureParkContentResolver;
         private readonly ICymevexAssetService _cymevexAssetService;
-        private readonly Alto.Plugins.Optimizely.Configuration.ICymevexOptionsManager _cymevexOptionsManager;
+        private readonly ICymevexOptionsManager _cymevexOptionsManager;
         private readonly ICymevexOptionsValidator _cymevexOptionsValidator;
 
-        public ApiController(ILogger<ApiController> logger, IdentityMappingService identityMappingService, IContentLoader contentLoader, IOptions<JsonSerializerOptions> jsonSerializerOptions, IPictureParkContentResolver pictureParkContentResolver, ICymevexAssetService cymevexAssetService, Alto.Plugins.Optimizely.Configuration.ICymevexOptionsManager cymevexOptionsManager, ICymevexOptionsValidator cymevexOptionsValidator)
+        public ApiController(ILogger<ApiController> logger, IdentityMappingService identityMappingService, IContentLoader contentLoader, IOptions<JsonSerializerOptions> jsonSerializerOptions, IPictureParkContentResolver pictureParkContentResolver, ICymevexAssetService cymevexAssetService, ICymevexOptionsManager cymevexOptionsManager, ICymevexOptionsValidator cymevexOptionsValidator)
         {
             _logger = logger;
             _identityMappingService = identityMappingService;
@@ -74,7 +74,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Controllers
                 {                    
                     var mappingKey = MappedIdentity.ConstructExternalIdentifier("Cymevex.ContentPlatform", contentid);
                     var mapping = _identityMappingService.Get(mappingKey);
-                    if (mapping != null && _contentLoader.TryGet<EPiServer.Core.MediaData>(mapping.ContentLink, out var mediaData) && mediaData is ICymevexMedia cymevexMedia)
+                    if (mapping != null && _contentLoader.TryGet<MediaData>(mapping.ContentLink, out var mediaData) && mediaData is ICymevexMedia cymevexMedia)
                     {
                         var asset = cymevexMedia.ToAsset<PictureParkAsset>();
                         var output = _pictureParkContentResolver.Resolve(asset, null);

@@ -89,7 +89,7 @@ templateResolver
             {
                 previewUrl = content.PreviewUrl(_urlResolver, _templateResolver);
             }
-            catch (System.MissingMethodException)
+            catch (MissingMethodException)
             {
                 previewUrl = content.PreviewUrl();
             }

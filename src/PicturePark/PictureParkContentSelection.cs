@@ -33,7 +33,7 @@ public record PictureParkContentSelection
     {
         get
         {
-            return this.Metadata is JsonElement element ? JsonSerializer.Deserialize<Models.Metadata>(element) : null;
+            return Metadata is JsonElement element ? JsonSerializer.Deserialize<Models.Metadata>(element) : null;
         }
     }
 

@@ -10,7 +10,9 @@
  */
 using EPiServer;
 using EPiServer.Applications;
+using EPiServer.Cms.Shell;
 using EPiServer.Cms.Shell.UI.ObjectEditing.EditorDescriptors;
+using EPiServer.Cms.Shell.UI.ObjectEditing.Internal;
 using EPiServer.Cms.Shell.UI.ObjectEditing.InternalMetadata;
 using EPiServer.Cms.Shell.UI.ObjectEditing.PropertyBags.PropertyFinders;
 using EPiServer.Core;
@@ -21,6 +23,7 @@ using EPiServer.ServiceLocation;
 using EPiServer.Shell;
 using EPiServer.Shell.ObjectEditing;
 using EPiServer.Shell.ObjectEditing.EditorDescriptors;
+using EPiServer.Web;
 using Cymevex.Alto.Plugins.Optimizely.Configuration;
 using Cymevex.Alto.Plugins.Optimizely.Property;
 using System;
@@ -43,7 +46,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
             // interface, so members of the concrete content class are found. GetMembers also
             // returns methods and fields, and a null media throws here before any member is
             // checked.
-            foreach (var prop in media.GetType().GetMembers(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+            foreach (var prop in media.GetType().GetMembers(BindingFlags.Instance | BindingFlags.Public))
             {
                 // The name comparison is ordinal and case-sensitive, so "mainImage" does not match
                 // "MainImage". The first member with a matching name decides the result, even if
@@ -98,7 +101,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// are fetched at construction, so whatever GetRequiredOptions does with absent options
         /// happens when the descriptor is created, not when an editor opens.
         /// </summary>
-        public CymevexImageReferenceEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, EPiServer.Cms.Shell.UI.ObjectEditing.Internal.FileExtensionsResolver fileExtensionsResolver) : base(fileExtensionsResolver)
+        public CymevexImageReferenceEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, FileExtensionsResolver fileExtensionsResolver) : base(fileExtensionsResolver)
         {
             _cymevexOptions = cymevexOptionsManager.GetRequiredOptions();
         }
@@ -131,7 +134,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// is fetched from ServiceLocator.Current at construction and passed to the full
         /// constructor, which reads the options.
         /// </summary>
-        public CymevexImageUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, EPiServer.Cms.Shell.UI.ObjectEditing.Internal.FileExtensionsResolver fileExtensionsResolver) : this(cymevexOptionsManager, ServiceProviderExtensions.GetInstance<EPiServer.Cms.Shell.LinkableTypesAssembler>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<IContentRepositoryDescriptorRegistry>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<ListLengthSettingsProvider>(ServiceLocator.Current), fileExtensionsResolver, ServiceProviderExtensions.GetInstance<IApplicationResolver>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<ServiceAccessor<EPiServer.Web.SystemDefinition>>(ServiceLocator.Current))
+        public CymevexImageUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, FileExtensionsResolver fileExtensionsResolver) : this(cymevexOptionsManager, ServiceLocator.Current.GetInstance<LinkableTypesAssembler>(), ServiceLocator.Current.GetInstance<IContentRepositoryDescriptorRegistry>(), ServiceLocator.Current.GetInstance<ListLengthSettingsProvider>(), fileExtensionsResolver, ServiceLocator.Current.GetInstance<IApplicationResolver>(), ServiceLocator.Current.GetInstance<ServiceAccessor<SystemDefinition>>())
         {
 
 
@@ -140,7 +143,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// Full constructor: everything except the options manager goes to
         /// ImageUrlEditorDescriptor, in the order its constructor expects.
         /// </summary>
-        public CymevexImageUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, EPiServer.Cms.Shell.LinkableTypesAssembler linkableTypesAssembler, IContentRepositoryDescriptorRegistry contentRepositoryDescriptorRegistry, ListLengthSettingsProvider listLengthSettingsProvider, EPiServer.Cms.Shell.UI.ObjectEditing.Internal.FileExtensionsResolver fileExtensionsResolver, IApplicationResolver appResolver, ServiceAccessor<EPiServer.Web.SystemDefinition> systemDefinitionAccessor) : base(linkableTypesAssembler, contentRepositoryDescriptorRegistry, listLengthSettingsProvider, fileExtensionsResolver, appResolver, systemDefinitionAccessor)
+        public CymevexImageUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, LinkableTypesAssembler linkableTypesAssembler, IContentRepositoryDescriptorRegistry contentRepositoryDescriptorRegistry, ListLengthSettingsProvider listLengthSettingsProvider, FileExtensionsResolver fileExtensionsResolver, IApplicationResolver appResolver, ServiceAccessor<SystemDefinition> systemDefinitionAccessor) : base(linkableTypesAssembler, contentRepositoryDescriptorRegistry, listLengthSettingsProvider, fileExtensionsResolver, appResolver, systemDefinitionAccessor)
         {
             _cymevexOptions = cymevexOptionsManager.GetRequiredOptions();
 
@@ -190,7 +193,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// No file extensions resolver is involved here: the MediaUrlEditorDescriptor base takes
         /// five dependencies, and each one is fetched from ServiceLocator.Current.
         /// </summary>
-        public CymevexMediaUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager) : this(cymevexOptionsManager, ServiceProviderExtensions.GetInstance<EPiServer.Cms.Shell.LinkableTypesAssembler>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<IContentRepositoryDescriptorRegistry>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<ListLengthSettingsProvider>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<IApplicationResolver>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<ServiceAccessor<EPiServer.Web.SystemDefinition>>(ServiceLocator.Current))
+        public CymevexMediaUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager) : this(cymevexOptionsManager, ServiceLocator.Current.GetInstance<LinkableTypesAssembler>(), ServiceLocator.Current.GetInstance<IContentRepositoryDescriptorRegistry>(), ServiceLocator.Current.GetInstance<ListLengthSettingsProvider>(), ServiceLocator.Current.GetInstance<IApplicationResolver>(), ServiceLocator.Current.GetInstance<ServiceAccessor<SystemDefinition>>())
         {
 
 
@@ -200,7 +203,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// Takes the five base dependencies directly, so they can be supplied without the service
         /// locator.
         /// </summary>
-        public CymevexMediaUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, EPiServer.Cms.Shell.LinkableTypesAssembler linkableTypesAssembler, IContentRepositoryDescriptorRegistry contentRepositoryDescriptorRegistry, ListLengthSettingsProvider listLengthSettingsProvider, IApplicationResolver appResolver, ServiceAccessor<EPiServer.Web.SystemDefinition> systemDefinitionAccessor) : base(linkableTypesAssembler, contentRepositoryDescriptorRegistry, listLengthSettingsProvider, appResolver, systemDefinitionAccessor)
+        public CymevexMediaUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, LinkableTypesAssembler linkableTypesAssembler, IContentRepositoryDescriptorRegistry contentRepositoryDescriptorRegistry, ListLengthSettingsProvider listLengthSettingsProvider, IApplicationResolver appResolver, ServiceAccessor<SystemDefinition> systemDefinitionAccessor) : base(linkableTypesAssembler, contentRepositoryDescriptorRegistry, listLengthSettingsProvider, appResolver, systemDefinitionAccessor)
         {
             _cymevexOptions = cymevexOptionsManager.GetRequiredOptions();
         }
@@ -246,13 +249,13 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// Fetches the same five dependencies from ServiceLocator.Current as the media Url
         /// descriptor, then chains to the full constructor.
         /// </summary>
-        public CymevexPdfUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager) : this(cymevexOptionsManager, ServiceProviderExtensions.GetInstance<EPiServer.Cms.Shell.LinkableTypesAssembler>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<IContentRepositoryDescriptorRegistry>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<ListLengthSettingsProvider>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<IApplicationResolver>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<ServiceAccessor<EPiServer.Web.SystemDefinition>>(ServiceLocator.Current))
+        public CymevexPdfUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager) : this(cymevexOptionsManager, ServiceLocator.Current.GetInstance<LinkableTypesAssembler>(), ServiceLocator.Current.GetInstance<IContentRepositoryDescriptorRegistry>(), ServiceLocator.Current.GetInstance<ListLengthSettingsProvider>(), ServiceLocator.Current.GetInstance<IApplicationResolver>(), ServiceLocator.Current.GetInstance<ServiceAccessor<SystemDefinition>>())
         {
 
 
         }
 
-        public CymevexPdfUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, EPiServer.Cms.Shell.LinkableTypesAssembler linkableTypesAssembler, IContentRepositoryDescriptorRegistry contentRepositoryDescriptorRegistry, ListLengthSettingsProvider listLengthSettingsProvider, IApplicationResolver appResolver, ServiceAccessor<EPiServer.Web.SystemDefinition> systemDefinitionAccessor) : base(linkableTypesAssembler, contentRepositoryDescriptorRegistry, listLengthSettingsProvider, appResolver, systemDefinitionAccessor)
+        public CymevexPdfUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, LinkableTypesAssembler linkableTypesAssembler, IContentRepositoryDescriptorRegistry contentRepositoryDescriptorRegistry, ListLengthSettingsProvider listLengthSettingsProvider, IApplicationResolver appResolver, ServiceAccessor<SystemDefinition> systemDefinitionAccessor) : base(linkableTypesAssembler, contentRepositoryDescriptorRegistry, listLengthSettingsProvider, appResolver, systemDefinitionAccessor)
         {
             _cymevexOptions = cymevexOptionsManager.GetRequiredOptions();
         }
@@ -298,13 +301,13 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// Fetches the five base dependencies from ServiceLocator.Current and chains to the full
         /// constructor, as the other media-style Url descriptors do.
         /// </summary>
-        public CymevexVideoUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager) : this(cymevexOptionsManager, ServiceProviderExtensions.GetInstance<EPiServer.Cms.Shell.LinkableTypesAssembler>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<IContentRepositoryDescriptorRegistry>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<ListLengthSettingsProvider>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<IApplicationResolver>(ServiceLocator.Current), ServiceProviderExtensions.GetInstance<ServiceAccessor<EPiServer.Web.SystemDefinition>>(ServiceLocator.Current))
+        public CymevexVideoUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager) : this(cymevexOptionsManager, ServiceLocator.Current.GetInstance<LinkableTypesAssembler>(), ServiceLocator.Current.GetInstance<IContentRepositoryDescriptorRegistry>(), ServiceLocator.Current.GetInstance<ListLengthSettingsProvider>(), ServiceLocator.Current.GetInstance<IApplicationResolver>(), ServiceLocator.Current.GetInstance<ServiceAccessor<SystemDefinition>>())
         {
 
 
         }
 
-        public CymevexVideoUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, EPiServer.Cms.Shell.LinkableTypesAssembler linkableTypesAssembler, IContentRepositoryDescriptorRegistry contentRepositoryDescriptorRegistry, ListLengthSettingsProvider listLengthSettingsProvider, IApplicationResolver appResolver, ServiceAccessor<EPiServer.Web.SystemDefinition> systemDefinitionAccessor) : base(linkableTypesAssembler, contentRepositoryDescriptorRegistry, listLengthSettingsProvider, appResolver, systemDefinitionAccessor)
+        public CymevexVideoUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, LinkableTypesAssembler linkableTypesAssembler, IContentRepositoryDescriptorRegistry contentRepositoryDescriptorRegistry, ListLengthSettingsProvider listLengthSettingsProvider, IApplicationResolver appResolver, ServiceAccessor<SystemDefinition> systemDefinitionAccessor) : base(linkableTypesAssembler, contentRepositoryDescriptorRegistry, listLengthSettingsProvider, appResolver, systemDefinitionAccessor)
         {
             // Options are read here only, so both constructors end up with the same captured
             // settings.

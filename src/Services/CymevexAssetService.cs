@@ -174,7 +174,7 @@ public class CymevexAssetService: ICymevexAssetService
         var storedMediaData = cymevexMedia as MediaData;
 
         //Get a writable clone of the media so we can update the information
-        var mediaData = (cymevexMedia as MediaData)?.CreateWritableClone() as MediaData;
+        var mediaData = storedMediaData?.CreateWritableClone() as MediaData;
         cymevexMedia = mediaData as ICymevexMedia;
 
         if (mediaData != null && cymevexMedia != null)

@@ -26,7 +26,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.TinyMce
         {
             if (!_contentLoader.TryGet(mediaContentReference, out MediaData mediaData) || mediaData is not ICymevexMedia cymevexMedia)
             {
-                return $"The selected media is not Cymevex media.";
+                return "The selected media is not Cymevex media.";
             }
 
             string? queryParameters = null;

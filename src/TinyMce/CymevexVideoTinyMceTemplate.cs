@@ -25,7 +25,7 @@ public class CymevexVideoTinyMceTemplate : ICymevexTinyMceTemplate
     {
         if (!_contentLoader.TryGet(mediaContentReference, out MediaData mediaData) || mediaData is not ICymevexMedia cymevexMedia)
         {
-            return $"The selected media is not Cymevex media.";
+            return "The selected media is not Cymevex media.";
         }
 
         string? queryParameters = null;

@@ -22,7 +22,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Internal.Extensions
 
         internal static Uri ConstructExternalIdentifier(this PictureParkAsset asset, string assetid)
         {
-            ArgumentNullException.ThrowIfNull("asset", nameof(asset));
+            ArgumentNullException.ThrowIfNull(asset);
 
             // Uses the given ID instead of an ID from the asset; the job passes the content ID
             // read from the stored selection.
