@@ -38,22 +38,22 @@ namespace Cymevex.Alto.Plugins.Optimizely
             {
                 // The id is taken as an existing folder only if TryGet can load it as a
                 // ContentFolder; any other content type falls through to the dated folders.
-                ContentReference cnr = new ContentReference(contentid);
-                if(_contentRepository.TryGet(cnr, out ContentFolder tryget))
+                ContentReference contentReference = new ContentReference(contentid);
+                if(_contentRepository.TryGet(contentReference, out ContentFolder folder))
                 {
-                    return tryget.ContentLink;
+                    return folder.ContentLink;
                 }
                 
             }
-            ContentReference rootFolderContents = _cymevexOptions.GetRootFolderContentReference();
-            IEnumerable<ContentFolder> years = _contentRepository.GetChildren<ContentFolder>(rootFolderContents);
+            ContentReference rootFolder = _cymevexOptions.GetRootFolderContentReference();
+            IEnumerable<ContentFolder> years = _contentRepository.GetChildren<ContentFolder>(rootFolder);
             // Names come from the server's local clock without zero padding, so the third month
             // gives a folder named "3", not "03". Lookups ignore case, and the first child with a
             // matching name wins.
             string currentYear = DateTime.Now.Year.ToString();
             string currentMonth = DateTime.Now.Month.ToString();
 
-            ContentFolder contentYearFolder = years.FirstOrDefault(f => String.Equals(f.Name, currentYear, StringComparison.OrdinalIgnoreCase)) ?? CreateFolder(currentYear, rootFolderContents);
+            ContentFolder contentYearFolder = years.FirstOrDefault(f => String.Equals(f.Name, currentYear, StringComparison.OrdinalIgnoreCase)) ?? CreateFolder(currentYear, rootFolder);
             return (_contentRepository.GetChildren<ContentFolder>(contentYearFolder.ContentLink)
                 .FirstOrDefault(f => String.Equals(f.Name, currentMonth, StringComparison.OrdinalIgnoreCase)) ?? CreateFolder(currentMonth, contentYearFolder.ContentLink)).ContentLink;
         }
@@ -92,10 +92,10 @@ namespace Cymevex.Alto.Plugins.Optimizely
         {
             if(!String.IsNullOrEmpty(currentPageId))
             {
-                ContentReference cnr = new ContentReference(currentPageId);
-                if (loader.TryGet(cnr, out ContentFolder tryget))
+                ContentReference contentReference = new ContentReference(currentPageId);
+                if (loader.TryGet(contentReference, out ContentFolder contentFolder))
                 {
-                    return tryget.ContentLink;
+                    return contentFolder.ContentLink;
                 }
                 // This is reached when the id loads as something other than a folder, such as a
                 // page. The helper returns that content's own asset folder and creates it if it is

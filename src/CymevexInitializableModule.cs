@@ -29,17 +29,17 @@ namespace Cymevex.Alto.Plugins.Optimizely
             // registered. The property pattern below then treats that case as not preventing the
             // commerce editor.
             ServiceLocator.Current.TryGetExistingInstance<CymevexCommerceOptions>(out var commerceOptions);
-            ServiceLocator.Current.TryGetExistingInstance<ICymevexOptionsManager>(out var settings);
+            ServiceLocator.Current.TryGetExistingInstance<ICymevexOptionsManager>(out var cymevexOptionsManager);
             var fileExtensionsResolver = ServiceLocator.Current.GetInstance<FileExtensionsResolver>();
             var metadataHandlerRegistry = ServiceLocator.Current.GetInstance<MetadataHandlerRegistry>();
 
             if (commerceOptions is not { PreventCommerceEditorIntegration: true })
             {
                 metadataHandlerRegistry.RegisterMetadataHandler(typeof(string),
-                    new CymevexImageUrlEditorDescriptor(settings, fileExtensionsResolver), "commercemedia");
+                    new CymevexImageUrlEditorDescriptor(cymevexOptionsManager, fileExtensionsResolver), "commercemedia");
             }
 
-            var options = settings.GetRequiredOptions();
+            var options = cymevexOptionsManager.GetRequiredOptions();
 
             // With EnableOnAllMedia off, the method stops here, and only the commerce media editor
             // from above stays registered.
@@ -51,24 +51,24 @@ namespace Cymevex.Alto.Plugins.Optimizely
             // Registering both ContentReference and Url for the same hint gives the image picker
             // to a property with that hint whether it stores a content reference or a URL.
             metadataHandlerRegistry.RegisterMetadataHandler(typeof(ContentReference),
-                    new CymevexImageReferenceEditorDescriptor(settings, fileExtensionsResolver), AssetType.image.ToString());
+                    new CymevexImageReferenceEditorDescriptor(cymevexOptionsManager, fileExtensionsResolver), AssetType.image.ToString());
 
             metadataHandlerRegistry.RegisterMetadataHandler(typeof(Url),
-                    new CymevexImageUrlEditorDescriptor(settings, fileExtensionsResolver), AssetType.image.ToString());
+                    new CymevexImageUrlEditorDescriptor(cymevexOptionsManager, fileExtensionsResolver), AssetType.image.ToString());
 
             metadataHandlerRegistry.RegisterMetadataHandler(typeof(ContentReference),
-                new CymevexVideoReferenceEditorDescriptor(settings), AssetType.video.ToString());
+                new CymevexVideoReferenceEditorDescriptor(cymevexOptionsManager), AssetType.video.ToString());
 
             metadataHandlerRegistry.RegisterMetadataHandler(typeof(Url),
-                new CymevexVideoUrlEditorDescriptor(settings), AssetType.video.ToString());
+                new CymevexVideoUrlEditorDescriptor(cymevexOptionsManager), AssetType.video.ToString());
 
             // For the "mediafile" hint, ContentReference properties reuse the image reference
             // editor, while Url properties get a separate media URL editor.
             metadataHandlerRegistry.RegisterMetadataHandler(typeof(ContentReference),
-                    new CymevexImageReferenceEditorDescriptor(settings, fileExtensionsResolver), "mediafile");
+                    new CymevexImageReferenceEditorDescriptor(cymevexOptionsManager, fileExtensionsResolver), "mediafile");
 
             metadataHandlerRegistry.RegisterMetadataHandler(typeof(Url),
-                    new CymevexMediaUrlEditorDescriptor(settings), "mediafile");
+                    new CymevexMediaUrlEditorDescriptor(cymevexOptionsManager), "mediafile");
         }
 
         public void Uninitialize(InitializationEngine context)

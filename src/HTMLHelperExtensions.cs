@@ -377,12 +377,12 @@ namespace Cymevex.Alto.Plugins.Optimizely
             return imageUrlResolver.GetUrl(cymevexMedia.CymevexUrl, mediaOptions.Width);
         }
 
-        private static string GetVideoCdnUrl(ICymevexMedia cymevexMedia, MediaOptions e)
+        private static string GetVideoCdnUrl(ICymevexMedia cymevexMedia, MediaOptions mediaOptions)
         {
             return cymevexMedia.CymevexUrl;
         }
 
-        private static string GetMediaCdnUrl(ICymevexMedia cymevexMedia, MediaOptions e)
+        private static string GetMediaCdnUrl(ICymevexMedia cymevexMedia, MediaOptions mediaOptions)
         {
             return cymevexMedia.CymevexUrl;
         }

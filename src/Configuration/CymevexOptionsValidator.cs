@@ -30,7 +30,7 @@ public class CymevexOptionsValidator : ICymevexOptionsValidator
 
         var cymevexMediaType = typeof(ICymevexMedia);
 
-        var allInterfaceImplementations = AppDomain.CurrentDomain.GetAssemblies().SelectMany(s =>
+        var firstImplementation = AppDomain.CurrentDomain.GetAssemblies().SelectMany(s =>
         {
             // An assembly whose types fail to load counts as having no types, so it does not abort
             // the scan.
@@ -44,7 +44,7 @@ public class CymevexOptionsValidator : ICymevexOptionsValidator
             }
         }).Where(x => cymevexMediaType.IsAssignableFrom(x) & !x.IsInterface & !x.Name.EndsWith("Proxy")).FirstOrDefault();
 
-        if (allInterfaceImplementations is null) throw new MissingConfigurationException($"Cymevex config: A content media type which implements the interface {cymevexMediaType.FullName} could not be found.");
+        if (firstImplementation is null) throw new MissingConfigurationException($"Cymevex config: A content media type which implements the interface {cymevexMediaType.FullName} could not be found.");
 
         var rootFolderContentReference = _cymevexOptions.GetRootFolderContentReference();
 

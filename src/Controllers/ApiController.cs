@@ -79,9 +79,9 @@ namespace Cymevex.Alto.Plugins.Optimizely.Controllers
                         var asset = cymevexMedia.ToAsset<PictureParkAsset>();
                         var output = _pictureParkContentResolver.Resolve(asset, null);
 
-                        var picturePakOutput = asset.ToCymevexAsset(output, _jsonSerializerOptions);
+                        var cymevexAsset = asset.ToCymevexAsset(output, _jsonSerializerOptions);
 
-                        await _cymevexAssetService.CheckAndUpdate(picturePakOutput, cymevexMedia, null, true);
+                        await _cymevexAssetService.CheckAndUpdate(cymevexAsset, cymevexMedia, null, true);
                         counter++;
                         _logger.LogInformation($"Successfully updated {contentid} from Cymevex to content reference {mediaData.ContentLink?.ID}");
                     }
@@ -120,9 +120,9 @@ namespace Cymevex.Alto.Plugins.Optimizely.Controllers
                 }
 
                 var cymevexAsset = pictureParkAsset.ToCymevexAsset(output, _jsonSerializerOptions);
-                var mediaStorage = await _cymevexAssetService.AddOrUpdateAssetAsync(cymevexAsset, savePictureParkAssetRequest.FrontEndProperties, false);
-                _logger.LogInformation("SaveAssetAsync: return: " + JsonSerializer.Serialize(mediaStorage));
-                return Ok(mediaStorage);
+                var assetResponse = await _cymevexAssetService.AddOrUpdateAssetAsync(cymevexAsset, savePictureParkAssetRequest.FrontEndProperties, false);
+                _logger.LogInformation("SaveAssetAsync: return: " + JsonSerializer.Serialize(assetResponse));
+                return Ok(assetResponse);
             }
             catch (Exception ex)
             {

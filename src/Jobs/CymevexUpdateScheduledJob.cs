@@ -193,7 +193,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Jobs
                 return "No files from Cymevex found";
             }
             
-            string progressHRef = null;
+            string fileName = null;
             
             // Count walks the merged sequence to get the total shown as "N of total" in progress
             // messages.
@@ -207,7 +207,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Jobs
                 {
                     // Reset for each item, so a failure before the name is read reports a blank
                     // file name in the error text.
-                    progressHRef = "";
+                    fileName = "";
                     // A stop takes effect between items; the remaining items are not processed,
                     // and the summary text is replaced by the stop message.
                     if (_stopSignaled)
@@ -222,7 +222,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Jobs
                             // content ID for the status text.
                             var editableFile     = ((MediaData)cymevexMedia).CreateWritableClone() as MediaData;
                             // Store filename
-                            progressHRef = editableFile.Name;
+                            fileName = editableFile.Name;
 
                             // Get asset from Cymevex json
                             var asset = cymevexMedia.ToAsset<PictureParkAsset>();
@@ -281,7 +281,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Jobs
                                 // continues and AddOrUpdateAssetAsync is not called.
                                 if (cymevexAssetService.CheckAndUpdate(cymevexAsset, cymevexMedia).Result)
                                 {
-                                    assetErrorText = assetErrorText + $" - {progressHRef} {editableFile.ContentLink.ID} is a duplicate of {existingItem.ContentLink.ID}. ";
+                                    assetErrorText = assetErrorText + $" - {fileName} {editableFile.ContentLink.ID} is a duplicate of {existingItem.ContentLink.ID}. ";
                                     updatedAssetCount++;
                                     assetErrorText = assetErrorText + $" ({editableFile.ContentLink.ID})";                                    
                                 }
@@ -305,7 +305,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Jobs
                         // Any other exception while processing the item is counted as a failure
                         // and recorded with the file name, so one bad item does not end the run.
                         failedAssetCount++;
-                        assetErrorText = assetErrorText + " Error 1 - " + progressHRef + " " + ex.Message;
+                        assetErrorText = assetErrorText + " Error 1 - " + fileName + " " + ex.Message;
                         Logger.Error("Error during Cymevex asset synchronization " + cymevexMedia.CymevexUrl, ex);
                     }
 

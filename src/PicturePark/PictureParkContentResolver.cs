@@ -26,7 +26,7 @@ public class PictureParkContentResolver : IPictureParkContentResolver
         // Only the first content selection is consulted, both here and for the file extension.
         var originalContentOutputs = asset.ContentSelections.FirstOrDefault()?.Outputs;
 
-        var contentSelectionNames = GetContentSelectionName(asset);
+        var contentSelectionNames = GetContentSelectionNames(asset);
         var downloadContentSelectionName = contentSelectionNames.downloadContentSelectionName;
         var previewContentSelectionName = contentSelectionNames.previewContentSelectionName;
 
@@ -47,7 +47,7 @@ public class PictureParkContentResolver : IPictureParkContentResolver
         };
     }
 
-    private (string? downloadContentSelectionName, string? previewContentSelectionName) GetContentSelectionName(PictureParkAsset asset)
+    private (string? downloadContentSelectionName, string? previewContentSelectionName) GetContentSelectionNames(PictureParkAsset asset)
     {
         var fileType = asset.ContentSelections.FirstOrDefault()?.Content.FileExtension;
 

@@ -1,7 +1,7 @@
 /*
  * Record for one content selection of an asset: schema ids, content detail, outputs, content type
  * and audit. Metadata is typed as object, so System.Text.Json stores it as a raw JsonElement, and
- * Metadata2 turns that element into the Metadata model.
+ * TypedMetadata turns that element into the Metadata model.
  */
 using System.Collections.Generic;
 using System.Text.Json;
@@ -29,7 +29,7 @@ public record PictureParkContentSelection
     /// JsonElement, and it deserializes again on every read.
     /// </summary>
     [JsonIgnore]
-    public Models.Metadata Metadata2
+    public Models.Metadata TypedMetadata
     {
         get
         {

@@ -46,17 +46,17 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
             // interface, so members of the concrete content class are found. GetMembers also
             // returns methods and fields, and a null media throws here before any member is
             // checked.
-            foreach (var prop in media.GetType().GetMembers(BindingFlags.Instance | BindingFlags.Public))
+            foreach (var member in media.GetType().GetMembers(BindingFlags.Instance | BindingFlags.Public))
             {
                 // The name comparison is ordinal and case-sensitive, so "mainImage" does not match
                 // "MainImage". The first member with a matching name decides the result, even if
                 // it carries no attribute.
-                if (prop.Name == propertyName)
+                if (member.Name == propertyName)
                 {
                     // FirstOrDefault gives null when the matching member exists but has no
                     // CymevexConfigurationAttribute, so a null result does not mean the property
                     // is missing.
-                    return prop.GetCustomAttributes<CymevexConfigurationAttribute>().FirstOrDefault();
+                    return member.GetCustomAttributes<CymevexConfigurationAttribute>().FirstOrDefault();
                 }
             }
 
@@ -110,14 +110,14 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         {
             // Built into a list once, so the helper and the base call both enumerate the same
             // attributes even if the incoming sequence is lazy or can only be read once.
-            var valuelist = attributes.ToList();
+            var attributeList = attributes.ToList();
             // When the helper returns true, the integration's thumbnail selector is used. When it
             // returns false, the standard ContentReferenceEditor is used, so a property with this
             // UIHint still gets a working picker.
-            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, valuelist) ? "cymevexintegration/editors/CymevexThumbnailSelector" : "epi-cms/contentediting/editors/ContentReferenceEditor";
+            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, attributeList) ? "cymevexintegration/editors/CymevexThumbnailSelector" : "epi-cms/contentediting/editors/ContentReferenceEditor";
             // Runs after ClientEditingClass is assigned so the base descriptor's metadata work
             // sees the editor chosen above, and it gets the same attribute list the helper saw.
-            base.ModifyMetadata(metadata, valuelist);
+            base.ModifyMetadata(metadata, attributeList);
         }
     }
     /// <summary>
@@ -151,13 +151,13 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
 
         public override void ModifyMetadata(ExtendedMetadata metadata, IEnumerable<Attribute> attributes)
         {
-            var valuelist = attributes.ToList();
+            var attributeList = attributes.ToList();
             // If the helper returns true, CymevexUrlThumbnailSelector is used. If it returns
             // false, the built-in epi-cms UrlThumbnailSelector is used.
-            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, valuelist) ? "cymevexintegration/editors/CymevexUrlThumbnailSelector" : "epi-cms/widget/UrlThumbnailSelector";
+            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, attributeList) ? "cymevexintegration/editors/CymevexUrlThumbnailSelector" : "epi-cms/widget/UrlThumbnailSelector";
             // The base call comes last, as in the reference descriptors, so the editor chosen
             // above is already in place.
-            base.ModifyMetadata(metadata, valuelist);
+            base.ModifyMetadata(metadata, attributeList);
         }
     }
 
@@ -174,11 +174,11 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
 
         public override void ModifyMetadata(ExtendedMetadata metadata, IEnumerable<Attribute> attributes)
         {
-            var valuelist = attributes.ToList();
+            var attributeList = attributes.ToList();
             // Uses the same pair of client editors as the image reference descriptor. Only the
             // base class and the registered UIHint differ.
-            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, valuelist) ? "cymevexintegration/editors/CymevexThumbnailSelector" : "epi-cms/contentediting/editors/ContentReferenceEditor";
-            base.ModifyMetadata(metadata, valuelist);
+            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, attributeList) ? "cymevexintegration/editors/CymevexThumbnailSelector" : "epi-cms/contentediting/editors/ContentReferenceEditor";
+            base.ModifyMetadata(metadata, attributeList);
         }
     }
     /// <summary>
@@ -210,11 +210,11 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
 
         public override void ModifyMetadata(ExtendedMetadata metadata, IEnumerable<Attribute> attributes)
         {
-            var valuelist = attributes.ToList();
+            var attributeList = attributes.ToList();
             // Same true or false switch between the two Url thumbnail selectors as the image Url
             // descriptor.
-            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, valuelist) ? "cymevexintegration/editors/CymevexUrlThumbnailSelector" : "epi-cms/widget/UrlThumbnailSelector";
-            base.ModifyMetadata(metadata, valuelist);
+            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, attributeList) ? "cymevexintegration/editors/CymevexUrlThumbnailSelector" : "epi-cms/widget/UrlThumbnailSelector";
+            base.ModifyMetadata(metadata, attributeList);
         }
     }
 
@@ -231,9 +231,9 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// </summary>
         public override void ModifyMetadata(ExtendedMetadata metadata, IEnumerable<Attribute> attributes)
         {
-            var valuelist = attributes.ToList();
-            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, valuelist) ? "cymevexintegration/editors/CymevexThumbnailSelector" : "epi-cms/contentediting/editors/ContentReferenceEditor";
-            base.ModifyMetadata(metadata, valuelist);
+            var attributeList = attributes.ToList();
+            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, attributeList) ? "cymevexintegration/editors/CymevexThumbnailSelector" : "epi-cms/contentediting/editors/ContentReferenceEditor";
+            base.ModifyMetadata(metadata, attributeList);
         }
     }
 
@@ -262,11 +262,11 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
 
         public override void ModifyMetadata(ExtendedMetadata metadata, IEnumerable<Attribute> attributes)
         {
-            var valuelist = attributes.ToList();
+            var attributeList = attributes.ToList();
             // The options read at construction are passed on every call, so each PDF Url property
             // is judged with the same settings.
-            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, valuelist) ? "cymevexintegration/editors/CymevexUrlThumbnailSelector" : "epi-cms/widget/UrlThumbnailSelector";
-            base.ModifyMetadata(metadata, valuelist);
+            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, attributeList) ? "cymevexintegration/editors/CymevexUrlThumbnailSelector" : "epi-cms/widget/UrlThumbnailSelector";
+            base.ModifyMetadata(metadata, attributeList);
         }
     }
     // Override video editor descriptor to point to the custom Alto implementation
@@ -282,11 +282,11 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
 
         public override void ModifyMetadata(ExtendedMetadata metadata, IEnumerable<Attribute> attributes)
         {
-            var valuelist = attributes.ToList();
+            var attributeList = attributes.ToList();
             // Video references share CymevexThumbnailSelector with image and media references,
             // and the false branch keeps the standard ContentReferenceEditor.
-            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, valuelist) ? "cymevexintegration/editors/CymevexThumbnailSelector" : "epi-cms/contentediting/editors/ContentReferenceEditor";
-            base.ModifyMetadata(metadata, valuelist);
+            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, attributeList) ? "cymevexintegration/editors/CymevexThumbnailSelector" : "epi-cms/contentediting/editors/ContentReferenceEditor";
+            base.ModifyMetadata(metadata, attributeList);
         }
     }
     /// <summary>
@@ -315,12 +315,12 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         }
         public override void ModifyMetadata(ExtendedMetadata metadata, IEnumerable<Attribute> attributes)
         {
-            var valuelist = attributes.ToList();
+            var attributeList = attributes.ToList();
             // Falls back to the built-in UrlThumbnailSelector when the helper returns false, in
             // line with every other Url descriptor here.
-            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, valuelist) ? "cymevexintegration/editors/CymevexUrlThumbnailSelector" : "epi-cms/widget/UrlThumbnailSelector";
+            ClientEditingClass = EditorDescriptorHelper.ModifyMetadata(_cymevexOptions, metadata, attributeList) ? "cymevexintegration/editors/CymevexUrlThumbnailSelector" : "epi-cms/widget/UrlThumbnailSelector";
             // The base call comes last here too, after the client editor is chosen.
-            base.ModifyMetadata(metadata, valuelist);
+            base.ModifyMetadata(metadata, attributeList);
         }
     }
 

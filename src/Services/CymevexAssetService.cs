@@ -230,7 +230,7 @@ public class CymevexAssetService: ICymevexAssetService
         return didUpdate;
     }
 
-    private async Task<MediaData> SaveAssetAsync(ICymevexAsset asset, FrontEndProperties insertTinyMceMedia)
+    private async Task<MediaData> SaveAssetAsync(ICymevexAsset asset, FrontEndProperties frontEndProperties)
     {
         var extension = Path.GetExtension(asset.FileName);
 
@@ -261,7 +261,7 @@ public class CymevexAssetService: ICymevexAssetService
             throw new MissingConfigurationException(error);
         }
 
-        var contentFolder = _folderResolver.GetAssetFolder(asset, insertTinyMceMedia?.ContentReferenceId);
+        var contentFolder = _folderResolver.GetAssetFolder(asset, frontEndProperties?.ContentReferenceId);
         var mediaData = _contentRepository.GetDefault<MediaData>(contentFolder, contentType.ID);
 
         mediaData.Name = asset.FileName;
@@ -384,13 +384,13 @@ public class CymevexAssetService: ICymevexAssetService
         //Resize
         var mime = _mimeTypeResolver.GetMimeMapping(cymevexAsset.PreviewFileExtension);
 
-        var clientFuncOp = new ImageOperation(ImageEditorCommand.Widen, width, height);
+        var widenOperation = new ImageOperation(ImageEditorCommand.Widen, width, height);
 
         await using (var outputStream = thumbnailBlob.OpenWrite())
         {
             _imageService.RenderImage(inputStream, outputStream, new RenderRequest
             {
-                Operations = new[] { clientFuncOp },
+                Operations = new[] { widenOperation },
                 MimeType = mime,
                 ZoomFactor = 1.0f,
                 Quality = 50

@@ -59,14 +59,14 @@ public class CymevexImageTinyMceTemplate: ICymevexTinyMceTemplate
             }
         }
 
-        // Use default ImageWidth from CymeVex Configration if its not specifically configured.
+        // Use default ImageWidth from the Cymevex configuration if it is not specifically configured.
         imageWidth = imageWidth > 0 ? imageWidth : _cymevexOptions.DefaultTinyMceImageWidth > 0 ? _cymevexOptions.DefaultTinyMceImageWidth : CymevexConstants.DefaultTinyMceImageWidth;
 
         // Missing alt text falls back to the media name.
         var alt = string.IsNullOrEmpty(cymevexMedia.CymevexAltText) ? mediaData.Name : cymevexMedia.CymevexAltText;
-        var settings = new { Width = imageWidth, UseCdnUrl = _cymevexOptions.UseImageCdnUrlInTinyMce };
-        var builder = new { Attributes = new { alt }, MediaOptions = settings, QueryParameters = queryParameters };
-        var imgTag = HtmlHelperExtensions.CymevexImage(cymevexMedia, builder, useInternalUrl: false);
+        var mediaOptions = new { Width = imageWidth, UseCdnUrl = _cymevexOptions.UseImageCdnUrlInTinyMce };
+        var options = new { Attributes = new { alt }, MediaOptions = mediaOptions, QueryParameters = queryParameters };
+        var imgTag = HtmlHelperExtensions.CymevexImage(cymevexMedia, options, useInternalUrl: false);
         return imgTag.ToString();
     }
 }

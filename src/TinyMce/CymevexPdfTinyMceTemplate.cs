@@ -47,11 +47,11 @@ namespace Cymevex.Alto.Plugins.Optimizely.TinyMce
 
             // The CDN choice reuses UseImageCdnUrlInTinyMce, the same option the image template
             // reads.
-            var settings = new { UseCdnUrl = _cymevexOptions.UseImageCdnUrlInTinyMce };
-            var builder = new { QueryParameters = queryParameters, MediaOptions = settings };
+            var mediaOptions = new { UseCdnUrl = _cymevexOptions.UseImageCdnUrlInTinyMce };
+            var options = new { QueryParameters = queryParameters, MediaOptions = mediaOptions };
             // useInternalUrl is true here, while the image and video templates pass false.
-            var imgTag = HtmlHelperExtensions.CymevexMedia(cymevexMedia, builder, useInternalUrl: true);
-            return imgTag.ToString();
+            var linkTag = HtmlHelperExtensions.CymevexMedia(cymevexMedia, options, useInternalUrl: true);
+            return linkTag.ToString();
         }
     }
 }

@@ -46,8 +46,8 @@ public class CymevexVideoTinyMceTemplate : ICymevexTinyMceTemplate
         var alt = string.IsNullOrEmpty(cymevexMedia.CymevexAltText) ? mediaData.Name : cymevexMedia.CymevexAltText;
         // UseCdnUrl is fixed to true whatever UseImageCdnUrlInTinyMce says, and the alt text,
         // which falls back to the media name, goes in as a separate attributes argument.
-        var builder = new { MediaOptions = new { UseCdnUrl = true }, QueryParameters = queryParameters };
-        var imgTag = HtmlHelperExtensions.CymevexVideo(cymevexMedia, builder, new { alt }, null, useInternalUrl: false);
-        return imgTag.ToString();
+        var options = new { MediaOptions = new { UseCdnUrl = true }, QueryParameters = queryParameters };
+        var videoTag = HtmlHelperExtensions.CymevexVideo(cymevexMedia, options, new { alt }, null, useInternalUrl: false);
+        return videoTag.ToString();
     }
 }
