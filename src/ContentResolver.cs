@@ -79,7 +79,7 @@ namespace Cymevex.Alto.Plugins.Optimizely
         private readonly ContentAssetHelper contentAssetHelper;
         public ForThisPageFolderResolver(ICymevexOptionsManager cymevexOptionsManager, IContentLoader loader, ContentAssetHelper contentAssetHelper)
         {
-             _cymevexOptions = cymevexOptionsManager.GetRequiredOptions();
+            _cymevexOptions = cymevexOptionsManager.GetRequiredOptions();
             this.loader = loader;
             this.contentAssetHelper = contentAssetHelper;
 

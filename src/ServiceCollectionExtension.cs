@@ -48,18 +48,16 @@ public static class ServiceCollectionExtension
         services.AddPictureParkServices();
 
         // Same as the .Config() within the modulemodule.config we are adding to "modules".
-        services.Configure<ProtectedModuleOptions>(
-                                                                                   pm =>
-                                                                                   {
-                                                                                       // Adds the module entry only when no item has this
-                                                                                       // name, compared case-insensitively, so an entry
-                                                                                       // already present from module configuration or from
-                                                                                       // a repeated call is not duplicated.
-                                                                                       if (!pm.Items.Any(i => i.Name.Equals("Cymevex.Alto.Plugins.Optimizely", StringComparison.OrdinalIgnoreCase)))
-                                                                                       {
-                                                                                           pm.Items.Add(new ModuleDetails { Name = "Cymevex.Alto.Plugins.Optimizely", ResourcePath = "{rootpath}{modulename}" });
-                                                                                       }
-                                                                                   });
+        services.Configure<ProtectedModuleOptions>(pm =>
+        {
+            // Adds the module entry only when no item has this name, compared case-insensitively,
+            // so an entry already present from module configuration or from a repeated call is not
+            // duplicated.
+            if (!pm.Items.Any(i => i.Name.Equals("Cymevex.Alto.Plugins.Optimizely", StringComparison.OrdinalIgnoreCase)))
+            {
+                pm.Items.Add(new ModuleDetails { Name = "Cymevex.Alto.Plugins.Optimizely", ResourcePath = "{rootpath}{modulename}" });
+            }
+        });
         logger.Log(Level.Information, "Cymevex.Alto.Plugins.Optimizely was configured with ProtectedModuleOptions");
 
         if (addToDefaultTinyMCE)

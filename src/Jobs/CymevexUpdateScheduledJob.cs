@@ -220,7 +220,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Jobs
                         {                            
                             // The writable clone is used here only to read the file's name and
                             // content ID for the status text.
-                            var editableFile     = ((MediaData)cymevexMedia).CreateWritableClone() as MediaData;
+                            var editableFile = ((MediaData)cymevexMedia).CreateWritableClone() as MediaData;
                             // Store filename
                             fileName = editableFile.Name;
 
@@ -251,10 +251,10 @@ namespace Cymevex.Alto.Plugins.Optimizely.Jobs
                             // Built from the fetched content ID, so the mapping lookup finds the
                             // content item already mapped to this asset, if any.
                             var externalIdentifier = asset.ConstructExternalIdentifier(contentId);
-                            var existingItem   = identityMappingService.Get(externalIdentifier);
+                            var existingItem = identityMappingService.Get(externalIdentifier);
                             // The resolver picks the download variant from the stored asset;
                             // without one the item counts as failed.
-                            var variant        = pictureParkContentResolver.Resolve(asset);
+                            var variant = pictureParkContentResolver.Resolve(asset);
 
                             if (variant is null)
                             {
@@ -271,9 +271,7 @@ namespace Cymevex.Alto.Plugins.Optimizely.Jobs
                             // A mapping to a different content ID means this media is a second
                             // copy of the same asset: if the mapping points at 120 and this file
                             // is 345, then 345 is a duplicate of 120.
-                            if (existingItem   is not null           &&
-                                existingItem.ContentLink.ID != editableFile   .ContentLink.ID
-                            )
+                            if (existingItem is not null && existingItem.ContentLink.ID != editableFile.ContentLink.ID)
                             {
                                 // Duplicates are passed only to CheckAndUpdate, which gets no
                                 // ForceUpdate flag; on true the duplicate note and the ID are
@@ -291,11 +289,11 @@ namespace Cymevex.Alto.Plugins.Optimizely.Jobs
                             // Non-duplicates go through AddOrUpdateAssetAsync with ForceUpdate;
                             // only a result flagged Updated raises the count and records the
                             // content ID.
-                            if (cymevexAssetService.AddOrUpdateAssetAsync(cymevexAsset,null,ForceUpdate).Result.Updated)
+                            if (cymevexAssetService.AddOrUpdateAssetAsync(cymevexAsset, null, ForceUpdate).Result.Updated)
                             {
                                 updatedAssetCount++;
                                 assetErrorText = assetErrorText + $" ({editableFile.ContentLink.ID})";
-                            };                            
+                            }                            
                                 
                         }
                     }

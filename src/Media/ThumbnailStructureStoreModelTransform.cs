@@ -43,14 +43,8 @@ namespace Cymevex.Alto.Plugins.Optimizely.Media
         /// <param name="languageResolver">Specifies the language resolver.</param>
         /// <param name="urlResolver">The url resolver.</param>
         /// <param name="templateResolver">The template resolver.</param>
-        public ThumbnailStructureStoreModelTransform(IContentProviderManager contentProviderManager, ILanguageBranchRepository languageBranchRepository, IContentLanguageSettingsHandler contentLanguageSettingsHandler, ISiteDefinitionRepository siteDefinitionRepository, IEnumerable<IHasChildrenEvaluator> hasChildrenEvaluators, IContentLanguageAccessor languageResolver, 
-IUrlResolver urlResolver,
-ITemplateResolver templateResolver
-            )
-            : base(contentProviderManager, languageBranchRepository, contentLanguageSettingsHandler, siteDefinitionRepository, hasChildrenEvaluators, languageResolver, 
-urlResolver,
-templateResolver
-            )
+        public ThumbnailStructureStoreModelTransform(IContentProviderManager contentProviderManager, ILanguageBranchRepository languageBranchRepository, IContentLanguageSettingsHandler contentLanguageSettingsHandler, ISiteDefinitionRepository siteDefinitionRepository, IEnumerable<IHasChildrenEvaluator> hasChildrenEvaluators, IContentLanguageAccessor languageResolver, IUrlResolver urlResolver, ITemplateResolver templateResolver)
+            : base(contentProviderManager, languageBranchRepository, contentLanguageSettingsHandler, siteDefinitionRepository, hasChildrenEvaluators, languageResolver, urlResolver, templateResolver)
         {
             _urlResolver = urlResolver;
             _templateResolver = templateResolver;

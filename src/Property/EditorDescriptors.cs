@@ -136,8 +136,6 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// </summary>
         public CymevexImageUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, FileExtensionsResolver fileExtensionsResolver) : this(cymevexOptionsManager, ServiceLocator.Current.GetInstance<LinkableTypesAssembler>(), ServiceLocator.Current.GetInstance<IContentRepositoryDescriptorRegistry>(), ServiceLocator.Current.GetInstance<ListLengthSettingsProvider>(), fileExtensionsResolver, ServiceLocator.Current.GetInstance<IApplicationResolver>(), ServiceLocator.Current.GetInstance<ServiceAccessor<SystemDefinition>>())
         {
-
-
         }
         /// <summary>
         /// Full constructor: everything except the options manager goes to
@@ -195,8 +193,6 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// </summary>
         public CymevexMediaUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager) : this(cymevexOptionsManager, ServiceLocator.Current.GetInstance<LinkableTypesAssembler>(), ServiceLocator.Current.GetInstance<IContentRepositoryDescriptorRegistry>(), ServiceLocator.Current.GetInstance<ListLengthSettingsProvider>(), ServiceLocator.Current.GetInstance<IApplicationResolver>(), ServiceLocator.Current.GetInstance<ServiceAccessor<SystemDefinition>>())
         {
-
-
         }
 
         /// <summary>
@@ -251,8 +247,6 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// </summary>
         public CymevexPdfUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager) : this(cymevexOptionsManager, ServiceLocator.Current.GetInstance<LinkableTypesAssembler>(), ServiceLocator.Current.GetInstance<IContentRepositoryDescriptorRegistry>(), ServiceLocator.Current.GetInstance<ListLengthSettingsProvider>(), ServiceLocator.Current.GetInstance<IApplicationResolver>(), ServiceLocator.Current.GetInstance<ServiceAccessor<SystemDefinition>>())
         {
-
-
         }
 
         public CymevexPdfUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, LinkableTypesAssembler linkableTypesAssembler, IContentRepositoryDescriptorRegistry contentRepositoryDescriptorRegistry, ListLengthSettingsProvider listLengthSettingsProvider, IApplicationResolver appResolver, ServiceAccessor<SystemDefinition> systemDefinitionAccessor) : base(linkableTypesAssembler, contentRepositoryDescriptorRegistry, listLengthSettingsProvider, appResolver, systemDefinitionAccessor)
@@ -303,8 +297,6 @@ namespace Cymevex.Alto.Plugins.Optimizely.Property
         /// </summary>
         public CymevexVideoUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager) : this(cymevexOptionsManager, ServiceLocator.Current.GetInstance<LinkableTypesAssembler>(), ServiceLocator.Current.GetInstance<IContentRepositoryDescriptorRegistry>(), ServiceLocator.Current.GetInstance<ListLengthSettingsProvider>(), ServiceLocator.Current.GetInstance<IApplicationResolver>(), ServiceLocator.Current.GetInstance<ServiceAccessor<SystemDefinition>>())
         {
-
-
         }
 
         public CymevexVideoUrlEditorDescriptor(ICymevexOptionsManager cymevexOptionsManager, LinkableTypesAssembler linkableTypesAssembler, IContentRepositoryDescriptorRegistry contentRepositoryDescriptorRegistry, ListLengthSettingsProvider listLengthSettingsProvider, IApplicationResolver appResolver, ServiceAccessor<SystemDefinition> systemDefinitionAccessor) : base(linkableTypesAssembler, contentRepositoryDescriptorRegistry, listLengthSettingsProvider, appResolver, systemDefinitionAccessor)
