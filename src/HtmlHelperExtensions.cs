@@ -40,7 +40,7 @@ namespace Cymevex.Alto.Plugins.Optimizely
         /// <param name="imageAttributes">An object that exposes all options to be added as attributes to the image tag inside the video tag</param>
         /// <param name="sourceAttributes">An object that exposes all options to be added as attributes to the source tags inside the video tag</param>
         /// <returns>A complete section of HTML to index the provided content, including the video element and all child source tags</returns>
-        public static HtmlString CymevexVideo(this IHtmlHelper htmlHelper, EPiServer.Url url, object? options = null, object? imageAttributes = null, object? sourceAttributes = null)
+        public static HtmlString CymevexVideo(this IHtmlHelper htmlHelper, Url url, object? options = null, object? imageAttributes = null, object? sourceAttributes = null)
         {
             // A Url that does not route to any content gives an empty string instead of a video
             // tag.

@@ -16,14 +16,14 @@ internal static class PictureParkOutputExtensions
     /// DownloadContent and its Detail are read without null checks and must be present. A missing
     /// PreviewContent yields empty preview strings and zero preview dimensions.
     /// </summary>
-    public static ICymevexAsset ToCymevexAsset(this PictureParkContentSelection pictureParkAsset,
+    public static ICymevexAsset ToCymevexAsset(this PictureParkContentSelection contentSelection,
         PictureParkOutputContent outputContent, JsonSerializerOptions jsonSerializerOptions)
     {
         // ModifiedDate is always assigned here, so an asset without an audit gets null instead of
         // the record's default of the current time.
         return new CymevexAsset
         {
-            Id = pictureParkAsset.Id,
+            Id = contentSelection.Id,
             ContentId = outputContent.DownloadContent.ContentId,
             Url = outputContent.DownloadContent.ViewUrl ?? string.Empty,
             PreviewUrl = outputContent.PreviewContent?.ViewUrl ?? string.Empty,
@@ -36,8 +36,8 @@ internal static class PictureParkOutputExtensions
             PreviewWidth = outputContent.PreviewContent?.Detail.Width ?? 0,
             PreviewHeight = outputContent.PreviewContent?.Detail.Height ?? 0,
             Hash = outputContent.DownloadContent.Detail.Sha1Hash,
-            ModifiedDate = pictureParkAsset?.Audit?.ModificationDate,
-            Json = JsonSerializer.Serialize(pictureParkAsset, jsonSerializerOptions)
+            ModifiedDate = contentSelection?.Audit?.ModificationDate,
+            Json = JsonSerializer.Serialize(contentSelection, jsonSerializerOptions)
         };
     }
 
