@@ -104,12 +104,12 @@ public class CymevexAssetService: ICymevexAssetService
         var mappedIdentity = _identityMappingService.Get(customIdentity);
 
         //A mapping whose media is gone, e.g. deleted in the CMS, imports the asset again
-        if (mappedIdentity == null || !_contentLoader.TryGet<MediaData>(mappedIdentity.ContentLink, out _))
+        if (mappedIdentity == null || !_contentLoader.TryGet<MediaData>(mappedIdentity.ContentLink, out var loadedMediaData))
         {
             return await AddAssetAsync(asset, customIdentity, frontEndProperties);
         }
 
-        return await UpdateAssetAsync(asset, mappedIdentity, frontEndProperties, forceOverride);
+        return await UpdateAssetAsync(asset, mappedIdentity, loadedMediaData, frontEndProperties, forceOverride);
     }
 
     private async Task<CymevexAssetResponse> AddAssetAsync(ICymevexAsset asset, Uri customIdentity, FrontEndProperties frontEndProperties)
@@ -141,16 +141,14 @@ public class CymevexAssetService: ICymevexAssetService
     private async Task<CymevexAssetResponse> UpdateAssetAsync(
         ICymevexAsset asset,
         MappedIdentity mappedIdentity,
+        MediaData loadedMediaData,
         FrontEndProperties frontEndProperties,
         bool forceOverride = false)
     {
         var updated = false;
-        if (_contentLoader.TryGet<MediaData>(mappedIdentity.ContentLink, out var loadedMediaData))
+        if (loadedMediaData.CreateWritableClone() is ICymevexMedia cymevexMedia)
         {
-            if (loadedMediaData.CreateWritableClone() is ICymevexMedia cymevexMedia)
-            {
-                updated = await CheckAndUpdate(asset, cymevexMedia, frontEndProperties, forceOverride);
-            }
+            updated = await CheckAndUpdate(asset, cymevexMedia, frontEndProperties, forceOverride);
         }
 
         var mappedHandler = _cymevexMediaHandlerResolver.Resolve(asset);
