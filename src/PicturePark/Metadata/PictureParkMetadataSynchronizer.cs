@@ -307,7 +307,7 @@ public class PictureParkMetadataSynchronizer(
                 else if (firstItem is double)
                     return convertedList.Cast<double>().ToArray();
                 else if (firstItem is string)
-                    return convertedList.Select((item, i) => item is DateTime && objectList[i] is JsonElement text ? text.GetString() : item).Cast<string>().ToArray();
+                    return ToStringArray(convertedList, i => objectList[i]);
                 else
                     return convertedList.ToArray();
             }
@@ -350,7 +350,7 @@ public class PictureParkMetadataSynchronizer(
             else if (firstItem is double)
                 return convertedList.Cast<double>().ToArray();
             else if (firstItem is string)
-                return convertedList.Select((item, i) => item is DateTime ? jsonElement[i].GetString() : item).Cast<string>().ToArray();
+                return ToStringArray(convertedList, i => jsonElement[i]);
             else
                 return convertedList.ToArray();
         }
@@ -358,6 +358,15 @@ public class PictureParkMetadataSynchronizer(
         {
             return convertedList.ToArray();
         }
+    }
+
+    /// <summary>
+    /// Casts the converted items to string[], giving items that ParseString turned into DateTime
+    /// the text of their source JSON string again.
+    /// </summary>
+    private static string[] ToStringArray(List<object?> convertedList, Func<int, object> source)
+    {
+        return convertedList.Select((item, i) => item is DateTime && source(i) is JsonElement text ? text.GetString() : item).Cast<string>().ToArray();
     }
 
     private static object? ParseString(JsonElement jsonElement)
